@@ -48,8 +48,8 @@ namespace PubOperate
 
                 string strExt = Path.GetExtension(filesPath).ToLower();
 
-                bool bIsOpened;
-                AsPoseFile asFile = new AsPoseFile(filesPath, iniPath, filePwd, out bIsOpened);
+                bool bIsOpened = false;
+                AsPoseFile asFile = new AsPoseFile(filesPath, iniPath, filePwd, ref bIsOpened);
 
 
                 if (bIsOpened)

@@ -5,6 +5,7 @@ using System.IO;
 using System.Diagnostics;
 using Aspose.Pdf;
 using PubMethod;
+using PDFwatermark;
 using Aspose.Cells.Rendering;
 using Aspose.Cells;
 
