@@ -58,10 +58,20 @@ namespace Aspose
 
         private static string Encodable(PdfPageBuilder pb, PdfDocumentBuilder.AddedFont font, string text)
         {
-            StringBuilder sb = new StringBuilder();
-            foreach (char c in text ?? "")
+            text = (text ?? "").Replace('\t', ' ');
+            try
             {
-                string s = c == '\t' ? " " : c.ToString();
+                pb.MeasureText(text, 10, new PdfPoint(0, 0), font);
+                return text;
+            }
+            catch
+            {
+                // Some character can't be encoded: find which, one at a time.
+            }
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in text)
+            {
+                string s = c.ToString();
                 try
                 {
                     pb.MeasureText(s, 10, new PdfPoint(0, 0), font);
