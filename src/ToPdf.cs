@@ -398,6 +398,8 @@ namespace PubOperate
                             progEnd = 99;
                         }
 
+                        // Each range starts a PDF of its own; PPTtoPDF and EXCELtoPDF add to pdfoutFile.
+                        pdfoutFile = new Document();
                         // Only the first loaded type is converted, checked in the order
                         // presentation, spreadsheet, Word.
                         if (asFile.pptFile != null)
