@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace PubOperate.Tests
+{
+    /// <summary>A test a job of ../shared/jobs.md, through the library's public calls.</summary>
+    public class JobTests : IDisposable
+    {
+        private readonly Files files = new Files();
+
+        public void Dispose()
+        {
+            files.Dispose();
+        }
+
+        private string Ini
+        {
+            get { return files.Path("task.ini"); }
+        }
+
+        private string OutputFile(int n)
+        {
+            return Files.Ini(Ini, "outputfiles")["file_" + n];
+        }
+
+        [Fact]
+        public void Job1_CheckCipherPrintsAResultPerFileAndNothingOnACountMismatch()
+        {
+            string plain = files.Pdf("plain.pdf", "one");
+            string locked = files.Data("locked.pdf");
+            Assert.Equal("0|0|-1", Files.Console(() => new CheckCipher(plain + "|" + locked + "|" + locked, "noPwd|secret|wrong")));
+
+            CheckCipher mismatch = null;
+            Assert.Equal("", Files.Console(() => mismatch = new CheckCipher(plain + "|" + locked, "noPwd")));
+            Assert.Equal(-1, mismatch.intResult);
+        }
+
+        [Theory]
+        [InlineData("pdf")]
+        [InlineData("docx")]
+        [InlineData("xlsx")]
+        public void Job2_CheckFileContentCountsTheChosenPagesVisibleCharacters(string kind)
+        {
+            string[] pages = { "ab c", "de f", "gh  i" };
+            string path = kind == "pdf" ? files.Pdf("in.pdf", pages) : kind == "docx" ? files.Docx("in.docx", pages) : files.Workbook("in.xlsx", pages);
+            Assert.Equal(6, new CheckFileContent(path, "", "1,3", "10").intResult);
+            // The limit counts pages read: a limit of 1 stops after page 1.
+            Assert.Equal(3, new CheckFileContent(path, "", "1,3", "1").intResult);
+        }
+
+        [Fact]
+        public void Job2_CheckFileContentOnSlidesAndOnEmptyPages()
+        {
+            // Slide 1: "Title of slide one", "First bullet", "Second bullet"; slide 3: "No position A", "No position B", "3".
+            Assert.Equal(38 + 23, new CheckFileContent(files.Data("slides.pptx"), "", "1,3", "10").intResult);
+            Assert.Equal(0, new CheckFileContent(files.Pdf("empty.pdf", "x", " "), "", "2", "10").intResult);
+            Assert.Equal(-1, new CheckFileContent(files.Path("missing.pdf"), "", "1", "10").intResult);
+        }
+
+        [Fact]
+        public void Job3_PageCountsPrintedAndWrittenToTheIni()
+        {
+            string list = string.Join("|", files.Pdf("a.pdf", "1", "2", "3"), files.Docx("b.docx", "1", "2"), files.Path("missing.pdf"),
+                files.Data("locked.pdf"), files.Workbook("c.xls", "1", "hidden:2"), files.Data("slides.pptx"), files.Pdf("d.txt", "1"));
+            Assert.Equal("3|2|-1|0|2|3|-1", Files.Console(() => GetFilePageCount.GetFilePages(list)));
+            Assert.Equal("3|2|-1|0|2|3|-1", Files.Console(() => GetFilePageCount.GetFilePagesByFile(list, Ini)));
+            Assert.Equal("3|2|-1|0|2|3|-1", Files.Ini(Ini, "filepagenum")["pagenum"]);
+        }
+
+        [Fact]
+        public void Job4_FirstPageSizeInPoints()
+        {
+            string list = files.Pdf("a.pdf", "1") + "|" + files.Docx("b.docx", "1") + "|" + files.Data("slides.pptx");
+            string printed = Files.Console(() => GetFilePageCount.getFileFirstPageWH(list, Ini));
+            Assert.Equal("firstpageWidth=595\r\nfirstpageHeight=842|firstpageWidth=595.3\r\nfirstpageHeight=841.9|firstpageWidth=960\r\nfirstpageHeight=540", printed);
+            Dictionary<string, string> ini = Files.Ini(Ini, "filepagenum");
+            Assert.Equal("", ini["firstpageInfo"]);
+            Assert.Equal("595", ini["firstpageWidth"]);
+        }
+
+        [Fact]
+        public void Job5_MergeFilesInOrderAndDeleteTheInputs()
+        {
+            string word = files.Docx("a.docx", "alpha") + "|" + files.Docx("b.docx", "beta", "gamma");
+            Assert.Equal(0, MergeFile.MergeAllFiles(word, files.Path("all.docx")));
+            Assert.Equal("alpha|beta|gamma", Files.DocxText(files.Path("all.docx")));
+            Assert.False(File.Exists(files.Path("a.docx")));
+
+            Assert.Equal(0, MergeFile.MergeAllFiles(files.Workbook("a.xlsx", "one", "two") + "|" + files.Workbook("b.xls", "three"), files.Path("all.xlsx")));
+            Assert.Equal(new[] { "1:one", "2:two", "3:three" }, Files.Sheets(files.Path("all.xlsx")));
+
+            File.WriteAllText(files.Path("a.txt"), "x\ny");
+            File.WriteAllText(files.Path("b.srt"), "z");
+            Assert.Equal(0, MergeFile.MergeAllFiles(files.Path("a.txt") + "|" + files.Path("b.srt"), files.Path("all.txt")));
+            Assert.Equal("x\r\ny\r\nz\r\n", File.ReadAllText(files.Path("all.txt")));
+            Assert.Equal(-1, MergeFile.MergeAllFiles("", files.Path("none.txt")));
+        }
+
+        [Fact]
+        public void Job6_SaveTextAsWordOrWorkbook()
+        {
+            SaveFile.Save2LocalFiles("doc", files.Path("t.doc"), "hello world");
+            Assert.Equal("hello world", Files.DocxText(files.Path("t.doc")));
+
+            SaveFile.Save2LocalFiles("xlsx", files.Path("t.xlsx"), "first\nsecond");
+            Assert.Equal("first|second", Files.Sheets(files.Path("t.xlsx"))[0].Split(':')[1]);
+        }
+        [Fact]
+        public void Job7_ImagesToOnePdfAPagePerImageRotatedAndWatermarked()
+        {
+            string images = files.Image("a.png", 200, 100) + "|" + files.Image("b.jpg", 300, 160) + "?90";
+            ToPdf toPdf = new ToPdf("img2pdf", images, files.Dir, Ini, "", files.Dir, "pdf", 1, "MARK", "0", "pics", "");
+            Assert.Equal(0, toPdf.intResult);
+            Assert.Equal(files.Path("pics.pdf"), OutputFile(0));
+            using (UglyToad.PdfPig.PdfDocument pdf = UglyToad.PdfPig.PdfDocument.Open(files.Path("pics.pdf")))
+            {
+                Assert.Equal(new[] { "200x100", "160x300" }, pdf.GetPages().Select(p => p.Width + "x" + p.Height));
+                UglyToad.PdfPig.Content.IPdfImage turned = pdf.GetPage(2).GetImages().Single();
+                Assert.Equal("160x300", turned.WidthInSamples + "x" + turned.HeightInSamples);
+                Assert.Contains("MARK", pdf.GetPage(1).Text);
+            }
+
+            // "0:1:1": A4 landscape pages, each image fitted and scaled to 90%.
+            new ToPdf("img2pdf", images, files.Dir, Ini, "", files.Dir, "pdf", 0, "", "0", "a4", "0:1:1");
+            Assert.Equal(new[] { "842x595", "842x595" }, Files.PdfSizes(OutputFile(0)));
+        }
+
+        [Theory]
+        [InlineData("docx")]
+        [InlineData("xlsx")]
+        [InlineData("pptx")]
+        public void Job8_DocumentsToAPdfPerRange(string kind)
+        {
+            string[] pages = { "page one", "page two", "page three" };
+            string path = kind == "docx" ? files.Docx("in.docx", pages) : kind == "xlsx" ? files.Workbook("in.xlsx", pages) : files.Data("slides.pptx");
+            ToPdf toPdf = new ToPdf("file2pdf", path, files.Dir, Ini, "1-2;3", files.Dir, "pdf", "", 0, "", "1", "0");
+            Assert.Equal(0, toPdf.intResult);
+            string name = Path.GetFileNameWithoutExtension(path);
+            Assert.Equal(files.Path(name + "_1-2.pdf"), OutputFile(0));
+            Assert.Equal("2", Files.Ini(Ini, "outputfiles")["filecount"]);
+            List<string> first = Files.PdfPages(OutputFile(0));
+            List<string> second = Files.PdfPages(OutputFile(1));
+            Assert.Equal(2, first.Count);
+            Assert.Single(second);
+            Assert.Contains(kind == "pptx" ? "Title of slide one" : "page one", first[0]);
+            Assert.Contains(kind == "pptx" ? "No position A" : "page three", second[0]);
+        }
+
+        [Fact]
+        public void Job8_DocumentToPdfWithWatermarkOrScannedPages()
+        {
+            string path = files.Docx("in.docx", "page one", "page two");
+            new ToPdf("file2pdf", path, files.Dir, Ini, "2", files.Dir, "pdf", "", 1, "MARK", "1", "0");
+            string text = Files.PdfPages(OutputFile(0)).Single();
+            Assert.Contains("page two", text);
+            Assert.Contains("MARK", text);
+
+            // strExtendInfo "1": each page becomes an image, with no text left.
+            new ToPdf("file2pdf", path, files.Dir, Ini, "", files.Dir, "pdf", "", 0, "", "1", "1");
+            using (UglyToad.PdfPig.PdfDocument pdf = UglyToad.PdfPig.PdfDocument.Open(OutputFile(0)))
+            {
+                Assert.Equal(2, pdf.NumberOfPages);
+                Assert.Empty(pdf.GetPage(2).Letters);
+                Assert.Single(pdf.GetPage(2).GetImages());
+            }
+        }
+    }
+}
