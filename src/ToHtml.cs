@@ -167,6 +167,10 @@ namespace PubOperate
                 // keep the document as it is.
                 if (!pageRange.Equals("all", StringComparison.OrdinalIgnoreCase) && !pageRange.Equals("") && totalPage > itmp.Length)
                 {
+                    // A PDF source serves every range, so the pages are cut from a copy of it.
+                    Aspose.Pdf.Document rangeFile = new Aspose.Pdf.Document();
+                    rangeFile.Pages.Add(pdfFile.Pages);
+                    pdfFile = rangeFile;
                     pdfFile.Pages.Delete(itmp);
                 }
             }
@@ -235,7 +239,7 @@ namespace PubOperate
                         }
                     }
 
-                    if (n == cun)
+                    if (n >= cun)
                     {
                         break;
                     }
