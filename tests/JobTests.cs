@@ -168,5 +168,88 @@ namespace PubOperate.Tests
                 Assert.Single(pdf.GetPage(2).GetImages());
             }
         }
+
+        [Fact]
+        public void Job9_ToWordAFilePerRangeWithTheDocumentAtWaterPathAppended()
+        {
+            string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
+            string water = files.Docx("water.docx", "made by PubOperate");
+            ToWord toWord = new ToWord("pdf2word", pdf, files.Dir, Ini, "1-2;3", files.Dir, "docx", "", water);
+            Assert.Equal(0, toWord.intResult);
+            Assert.Equal("page one|page two|made by PubOperate", Files.DocxText(files.Path("in_1-2.docx")));
+            Assert.Equal("page three|made by PubOperate", Files.DocxText(OutputFile(1)));
+        }
+
+        [Fact]
+        public void Job10_ToExcelASheetPerPageOrAllOnOneSheet()
+        {
+            string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
+            Assert.Equal(0, new ToExcel("pdf2excel", pdf, files.Dir, Ini, "", files.Dir, "xlsx", "", "0").intResult);
+            Assert.Equal(new[] { "1:page one", "2:page two", "3:page three" }, Files.Sheets(OutputFile(0)));
+
+            new ToExcel("pdf2excel", pdf, files.Dir, Ini, "2-3", files.Dir, "xlsx", "", "1");
+            Assert.Equal("page two|page three", Files.Sheets(OutputFile(0)).Single().Split(':')[1]);
+        }
+
+        [Fact]
+        public void Job11_ToHtmlAPagePerRangeWithItsFilesFolder()
+        {
+            string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
+            Assert.Equal(0, new ToHtml("pdf2html", pdf, files.Dir, Ini, "1-2;3", files.Dir, "html", "").intResult);
+            Assert.Equal(files.Path("in1-2.html"), OutputFile(0));
+            string first = File.ReadAllText(OutputFile(0));
+            string second = File.ReadAllText(OutputFile(1));
+            Assert.True(first.Contains("page two") && !first.Contains("page three"), first);
+            Assert.True(second.Contains("page three") && !second.Contains("page one"), second);
+            Assert.True(File.Exists(files.Path("in3_files/style.css")));
+        }
+
+        [Fact]
+        public void Job12_ToImgAnImagePerPageInANewFolder()
+        {
+            string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
+            Assert.Equal(0, new ToImg("pdf2img", pdf, files.Dir, Ini, "1,3", files.Dir, "png", "", "72", "0", 0, "", false, "0", "0").intResult);
+            Assert.Equal(Path.Combine(files.Dir, "in_TOIMG_PubOperate", "in_3.png"), OutputFile(1));
+            using (Bitmap page = new Bitmap(OutputFile(1)))
+            {
+                Assert.Equal(new Size(595, 842), page.Size);
+                Assert.True(Dark(page, 60, 130, 160, 150, 0.5f) > 0, "the page's text is drawn");
+            }
+        }
+
+        [Fact]
+        public void Job12_ToImgLongPictureWithTiledWatermarkAndGif()
+        {
+            string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
+            new ToImg("pdf2img", pdf, files.Path("long"), Ini, "", files.Dir, "png", "", "72", "0", 0, "", false, "1", "1");
+            Assert.Equal(files.Path("long_0.png"), OutputFile(0));
+            using (Bitmap pic = new Bitmap(OutputFile(0)))
+            {
+                Assert.Equal(new Size(595, 3 * 842), pic.Size);
+                Assert.True(Dark(pic, 60, 842 * 2 + 130, 160, 150, 0.5f) > 0, "page three's text is at the bottom");
+                Assert.True(Dark(pic, 0, 400, 595, 300, 0.95f) > 1000, "the blank middle of page one holds watermark tiles");
+            }
+
+            new ToImg("pdf2img", pdf, files.Path("anim"), Ini, "", files.Dir, "gif", "", "72", "0", 0, "", false, "0", "1");
+            Assert.Equal(files.Path("anim_0.gif"), OutputFile(0));
+            using (Image gif = Image.FromFile(OutputFile(0)))
+            {
+                Assert.Equal(3, gif.GetFrameCount(System.Drawing.Imaging.FrameDimension.Time));
+            }
+        }
+
+        /// <summary>How many pixels of the area are darker than the brightness given.</summary>
+        private static int Dark(Bitmap bmp, int x, int y, int w, int h, float brightness)
+        {
+            int count = 0;
+            for (int i = x; i < x + w; i++)
+            {
+                for (int j = y; j < y + h; j++)
+                {
+                    count += bmp.GetPixel(i, j).GetBrightness() < brightness ? 1 : 0;
+                }
+            }
+            return count;
+        }
     }
 }
