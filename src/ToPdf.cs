@@ -567,9 +567,8 @@ namespace PubOperate
                     // pages stay in pdfoutFile for the caller.
                     if (taskType.ToLower() == "file2pdf")
                     {
-                        // Temp PDFs are gathered by file-system listing, so their order follows
-                        // GetFiles and not k. Index 10 may sort before 2.
-                        var pdfList = Directory.GetFiles(tempFilePath, "temp_*.pdf");
+                        // Temp PDFs are gathered in k order, the order of pageList.
+                        var pdfList = Enumerable.Range(0, tempList.Count).Select(k => Path.Combine(tempFilePath, string.Format("temp_{0}.pdf", k)));
                         foreach (var temppath in pdfList)
                         {
                             Document pdfDocFile = new Document(temppath);
@@ -611,7 +610,7 @@ namespace PubOperate
                     }
                     else
                     {
-                        var pdfList = Directory.GetFiles(tempFilePath, "temp_*.pdf");
+                        var pdfList = Enumerable.Range(0, tempList.Count).Select(k => Path.Combine(tempFilePath, string.Format("temp_{0}.pdf", k)));
                         foreach (var temppath in pdfList)
                         {
                             Document pdfDocFile = new Document(temppath);
