@@ -352,7 +352,6 @@ namespace PubOperate
                 }
             }
             wbOut.Save(outPath);
-            iniHelp.Write(iniPath, "outputfiles", "file_0", outPath, "");
             pubMethod.memoryDispose(this);
             iniHelp.Write(iniPath, "progress", "progress", progEnd.ToString(), "");
 
