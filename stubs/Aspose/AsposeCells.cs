@@ -702,7 +702,16 @@ namespace Aspose.Cells
             }
             for (int c = b[1]; c <= b[3]; c++)
             {
-                xs.Add(xs[xs.Count - 1] + ColPx(s, c) * 0.75);
+                // A column is widened to its longest line (about 6.6pt a character), so texts never run into each other.
+                double width = ColPx(s, c) * 0.75;
+                for (int r = b[0]; r <= b[2]; r++)
+                {
+                    foreach (string line in Text(s.GetRow(r) == null ? null : s.GetRow(r).GetCell(c)).Split('\n'))
+                    {
+                        width = Math.Max(width, line.Length * 6.6 + 4);
+                    }
+                }
+                xs.Add(xs[xs.Count - 1] + width);
             }
             for (int r = b[0]; r <= b[2]; r++)
             {
