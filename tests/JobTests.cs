@@ -147,6 +147,7 @@ namespace PubOperate.Tests
             Assert.Equal(2, first.Count);
             Assert.Single(second);
             Assert.Contains(kind == "pptx" ? "Title of slide one" : "page one", first[0]);
+            Assert.Contains(kind == "pptx" ? "Slide two box" : "page two", first[1]);
             Assert.Contains(kind == "pptx" ? "No position A" : "page three", second[0]);
         }
 
@@ -184,8 +185,9 @@ namespace PubOperate.Tests
         public void Job10_ToExcelASheetPerPageOrAllOnOneSheet()
         {
             string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
-            Assert.Equal(0, new ToExcel("pdf2excel", pdf, files.Dir, Ini, "", files.Dir, "xlsx", "", "0").intResult);
-            Assert.Equal(new[] { "1:page one", "2:page two", "3:page three" }, Files.Sheets(OutputFile(0)));
+            Assert.Equal(0, new ToExcel("pdf2excel", pdf, files.Dir, Ini, "1-2;3", files.Dir, "xlsx", "", "0").intResult);
+            Assert.Equal(new[] { "1:page one", "2:page two" }, Files.Sheets(OutputFile(0)));
+            Assert.Equal(new[] { "3:page three" }, Files.Sheets(OutputFile(1)));
 
             new ToExcel("pdf2excel", pdf, files.Dir, Ini, "2-3", files.Dir, "xlsx", "", "1");
             Assert.Equal("page two|page three", Files.Sheets(OutputFile(0)).Single().Split(':')[1]);
