@@ -654,21 +654,7 @@ namespace Aspose.Pdf
 
         internal override void Write(PdfPageBuilder pb, Page page, PdfDocumentBuilder.AddedFont font)
         {
-            StringBuilder sb = new StringBuilder();
-            foreach (char c in Value)
-            {
-                string s = c.ToString();
-                try
-                {
-                    pb.MeasureText(s, 10, new PdfPoint(0, 0), font);
-                }
-                catch
-                {
-                    s = char.IsControl(c) ? " " : "?";
-                }
-                sb.Append(s);
-            }
-            string text = sb.ToString();
+            string text = PdfText.Encodable(pb, font, Value);
             if (text.Trim().Length == 0)
             {
                 return;

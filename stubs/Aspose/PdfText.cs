@@ -56,7 +56,8 @@ namespace Aspose
             return builder.Build();
         }
 
-        private static string Encodable(PdfPageBuilder pb, PdfDocumentBuilder.AddedFont font, string text)
+        /// <summary>The text with each character Helvetica cannot encode written as '?' (tabs as spaces, other control characters left out).</summary>
+        internal static string Encodable(PdfPageBuilder pb, PdfDocumentBuilder.AddedFont font, string text)
         {
             text = (text ?? "").Replace('\t', ' ');
             try
