@@ -57,6 +57,9 @@ namespace PubOperate
                     string strInFileOnlyName = pubMethod.ReplaceFileNameStr(Path.GetFileNameWithoutExtension(filesPath));
                     string[] arrPageNums = pageRange.Split(';');
                     int nFileNum = 0;
+                    // The branch is chosen by the file that was opened. The Word, slides and
+                    // workbook branches leave each group's PDF in asFile.pdfFile.
+                    bool bIsPdf = asFile.pdfFile != null;
 
                     string str = "";
                     for (int i = 0; i < arrPageNums.Length; i++)
@@ -106,10 +109,12 @@ namespace PubOperate
                             // append "_<page>.<ext>" to it.
                             str = pubMethod.SubFilePathStr(strOutImgFolder, strInFileOnlyName, 1, 250);
                         }
-                        if (asFile.pdfFile != null)
+                        if (bIsPdf)
                         {
                             //添加PDF图片水印
-                            if (hasImgWater == "1")
+                            // pageRange holds every group's pages, so it is stamped once, at the
+                            // first group.
+                            if (hasImgWater == "1" && i == 0)
                             {
                                 string waterImgPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDF水印.png");
                                 string rowCount = "5";
@@ -203,8 +208,9 @@ namespace PubOperate
                                 string rotation = "0";
                                 string scale = "80";
                                 string startPageIndex = "1";
-                                // Here the watermark is given an empty range, while the PDF,
-                                // PowerPoint and Excel branches pass pageRange.
+                                // The group's PDF holds only its own pages, numbered from 1, so
+                                // the watermark is given an empty range, as for slides and
+                                // workbooks. The PDF branch stamps pageRange once.
                                 PDFwatermarkMethod.Program.addPdfWaterImage(asFile.pdfFile, "", waterImgPath, rowCount, tileOpacity, rotation, scale, startPageIndex);
                             }
                             if (isLongPic == "1")
@@ -276,7 +282,7 @@ namespace PubOperate
                                 string rotation = "0";
                                 string scale = "80";
                                 string startPageIndex = "1";
-                                PDFwatermarkMethod.Program.addPdfWaterImage(asFile.pdfFile, pageRange, waterImgPath, rowCount, tileOpacity, rotation, scale, startPageIndex);
+                                PDFwatermarkMethod.Program.addPdfWaterImage(asFile.pdfFile, "", waterImgPath, rowCount, tileOpacity, rotation, scale, startPageIndex);
                             }
                             iniHelp.Write(iniPath, "progress", "progress", ((progEnd - progStart) / 2 + progStart).ToString());
 
@@ -354,7 +360,7 @@ namespace PubOperate
                                     string rotation = "0";
                                     string scale = "80";
                                     string startPageIndex = "1";
-                                    PDFwatermarkMethod.Program.addPdfWaterImage(asFile.pdfFile, pageRange, waterImgPath, rowCount, tileOpacity, rotation, scale, startPageIndex);
+                                    PDFwatermarkMethod.Program.addPdfWaterImage(asFile.pdfFile, "", waterImgPath, rowCount, tileOpacity, rotation, scale, startPageIndex);
                                 }
                                 iniHelp.Write(iniPath, "progress", "progress", ((progEnd - progStart) / 2 + progStart).ToString());
 
