@@ -23,6 +23,10 @@ namespace PubOperate
     public class ToImg
     {
         public int intResult;
+        // PDFCIMG and ExcelToImg list their images as file_N from nFileStart on, and leave in
+        // nFileCount how many they rendered, so the entries run on across page-range groups.
+        int nFileStart;
+        int nFileCount;
 
         public ToImg(string taskType, string filesPath, string outPath, string iniPath, string pageRange, string tempFolder, string fileExt, string filePwd, string Quality, string Kind,
             int nWatermark, string strWatermarkPath, bool bImgMerge, string hasImgWater, string isLongPic, int progStart = 5, int progEnd = 100)
@@ -108,6 +112,7 @@ namespace PubOperate
                             // This is the base path for every image in this group. The renderers
                             // append "_<page>.<ext>" to it.
                             str = pubMethod.SubFilePathStr(strOutImgFolder, strInFileOnlyName, 1, 250);
+                            nFileStart = nFileNum;
                         }
                         if (bIsPdf)
                         {
@@ -188,9 +193,7 @@ namespace PubOperate
 
                             iniHelp.Write(iniPath, "progress", "progress", progEnd.ToString());
 
-                            // The reported file count adds up pages of the whole document for each
-                            // group, not only the pages that were rendered.
-                            nFileNum += asFile.pdfFile.Pages.Count;
+                            nFileNum += nFileCount;
                         }
                         else if (asFile.wordFile != null)
                         {
@@ -424,9 +427,9 @@ namespace PubOperate
                                 ExcelToImg(asFile.excelFile, str, arrPageNums[i], iniPath, tempFolder, fileExt, filePwd,
                                    Quality, Kind, progStart, progEnd);
                                 iniHelp.Write(iniPath, "progress", "progress", progEnd.ToString());
-                                // For direct Excel rendering the count grows by the workbook's
-                                // sheet count, one image per sheet.
-                                nFileNum += asFile.excelFile.Worksheets.Count;
+                                // For direct Excel rendering the count grows by one image per
+                                // chosen sheet.
+                                nFileNum += nFileCount;
                             }
                         }
                     }
@@ -516,6 +519,7 @@ namespace PubOperate
                     listNum.Add(i);
                 }
             }
+            nFileCount = listNum.Count;
             bool isImgWater = false;
             if (nWatermark > 0 && !string.IsNullOrEmpty(strWatermarkPath))
             {
@@ -709,7 +713,7 @@ namespace PubOperate
                 pubMethod.memoryDispose(this);
                 if (!bUsingIni)
                 {
-                    iniHelp.Write(iniPath, "outputfiles", "file_" + i.ToString(), fileOutPath1);
+                    iniHelp.Write(iniPath, "outputfiles", "file_" + (nFileStart + i).ToString(), fileOutPath1);
                     // Progress is spread linearly over the pages. Example: start 5, end 50, 3
                     // pages gives 20, 35, 50. Multiplying before dividing keeps the integer step
                     // from truncating to zero on small ranges.
@@ -745,6 +749,7 @@ namespace PubOperate
                     listNum.Add(i);
                 }
             }
+            nFileCount = listNum.Count;
 
             Int32.Parse(Kind);
             int nQuality = Int32.Parse(Quality);
@@ -862,7 +867,7 @@ namespace PubOperate
                 }
 
                 pubMethod.memoryDispose(this);
-                iniHelp.Write(iniPath, "outputfiles", "file_" + i.ToString(), fileOutPath1);
+                iniHelp.Write(iniPath, "outputfiles", "file_" + (nFileStart + i).ToString(), fileOutPath1);
                 iniHelp.Write(iniPath, "progress", "progress", (((i + 1) * (progEnd - progStart) / (listNum.Count)) + progStart).ToString());
             }
             intResult = 0;
