@@ -774,20 +774,24 @@ namespace PubOperate
                 string fileOutPath1 = "";
                 Worksheet sheet = excelFile.Worksheets[page - 1];
                 ImageOrPrintOptions options = new ImageOrPrintOptions();
+                ImageFormat imgFormat = ImageFormat.Jpeg;
 
                 switch (fileExt)
                 {
                     case "bmp":
                         fileOutPath1 = fileOutPathTemp + ".bmp";
                         options.ImageType = Aspose.Cells.Drawing.ImageType.Bmp;
+                        imgFormat = ImageFormat.Bmp;
                         break;
                     case "emf":
                         fileOutPath1 = fileOutPathTemp + ".emf";
                         options.ImageType = Aspose.Cells.Drawing.ImageType.Emf;
+                        imgFormat = ImageFormat.Emf;
                         break;
                     case "gif":
                         fileOutPath1 = fileOutPathTemp + ".gif";
                         options.ImageType = Aspose.Cells.Drawing.ImageType.Gif;
+                        imgFormat = ImageFormat.Gif;
                         break;
                     case "jpg":
                         fileOutPath1 = fileOutPathTemp + ".jpg";
@@ -796,14 +800,17 @@ namespace PubOperate
                     case "png":
                         fileOutPath1 = fileOutPathTemp + ".png";
                         options.ImageType = Aspose.Cells.Drawing.ImageType.Png;
+                        imgFormat = ImageFormat.Png;
                         break;
                     case "tif":
                         fileOutPath1 = fileOutPathTemp + ".tif";
                         options.ImageType = Aspose.Cells.Drawing.ImageType.Tiff;
+                        imgFormat = ImageFormat.Tiff;
                         break;
                     case "wmf":
                         fileOutPath1 = fileOutPathTemp + ".wmf";
                         options.ImageType = Aspose.Cells.Drawing.ImageType.Wmf;
+                        imgFormat = ImageFormat.Wmf;
                         break;
                     default:
                         fileOutPath1 = fileOutPathTemp + ".jpg";
@@ -852,9 +859,9 @@ namespace PubOperate
                         }
                         graph.DrawImage(imgs[j], new System.Drawing.Point(0, h));
                     }
-                    // The image format comes from the extension of fileOutPath1. The ImageType set
-                    // in options does not affect this save.
-                    newBmp.Save(fileOutPath1);
+                    // Saved in the format that fileExt names; emf and wmf have no encoder and
+                    // fall back to png data.
+                    newBmp.Save(fileOutPath1, imgFormat);
                     newBmp.Dispose();
                     imgs = null;
                 }
@@ -863,7 +870,7 @@ namespace PubOperate
                     // A sheet with nothing to print still produces a blank image. It uses the
                     // previous sheet's size, or 500×500 when no earlier sheet had one.
                     Bitmap newBmp = new Bitmap(nPicWidth > 0 ? nPicWidth : 500, nPicHeight > 0 ? nPicHeight : 500);
-                    newBmp.Save(fileOutPath1);
+                    newBmp.Save(fileOutPath1, imgFormat);
                 }
 
                 pubMethod.memoryDispose(this);
