@@ -33,9 +33,8 @@ namespace PubOperate
                 //把内容保存到excel
                 Workbook wk = new Workbook();
                 Cells cells = wk.Worksheets[0].Cells;
-                // Splitting on each of '\r' and '\n' separately gives an empty entry between them,
-                // so every CRLF leaves a blank row.
-                string[] lines = content.Split(Environment.NewLine.ToCharArray());
+                // Each line end, "\r\n" or "\n", ends one row.
+                string[] lines = content.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                 for (int i = 0; i < lines.Length; i++)
                 {
                     // Each line goes into column A, one row per line, starting at row 0.

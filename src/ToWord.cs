@@ -359,7 +359,7 @@ namespace PubOperate
                     PubMethod.pubMethod.memoryDispose(this);
                 }
                 // Progress at the end of each batch's conversion.
-                PubMethod.iniHelp.Write(iniPath, "progress", "progress", ((progStart + progStep - perMergeFile) * j / batchCout + progStart + perFile).ToString(), "");
+                PubMethod.iniHelp.Write(iniPath, "progress", "progress", ((progStep - perMergeFile) * j / batchCout + progStart + perFile).ToString(), "");
                 mergeDoc.Save(outFileStream, Aspose.Words.SaveFormat.Docx);
                 outFileStream.Flush();
                 outFileStream.Close();

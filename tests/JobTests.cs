@@ -108,6 +108,8 @@ namespace PubOperate.Tests
 
             SaveFile.Save2LocalFiles("xlsx", files.Path("t.xlsx"), "first\nsecond");
             Assert.Equal("first|second", Files.Sheets(files.Path("t.xlsx"))[0].Split(':')[1]);
+            SaveFile.Save2LocalFiles("xlsx", files.Path("t.xlsx"), "first\r\nsecond\r\nthird");
+            Assert.Equal("first|second|third", Files.Sheets(files.Path("t.xlsx"))[0].Split(':')[1]);
         }
         [Fact]
         public void Job7_ImagesToOnePdfAPagePerImageRotatedAndWatermarked()
