@@ -242,6 +242,39 @@ namespace PubOperate.Tests
             }
         }
 
+        [Fact]
+        public void Job12_ToImgGroupsListEveryImageTilesEachRangeAndKeepWorkbookFormats()
+        {
+            string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
+            new ToImg("pdf2img", pdf, files.Dir, Ini, "1-2;3", files.Dir, "png", "", "72", "0", 0, "", false, "0", "0");
+            Assert.Equal("3", Files.Ini(Ini, "outputfiles")["filecount"]);
+            Assert.Equal(new[] { "in_1.png", "in_2.png", "in_3.png" }, Enumerable.Range(0, 3).Select(n => Path.GetFileName(OutputFile(n))));
+
+            // Each group of a .docx is rendered from its own PDF: page three is not page one again.
+            new ToImg("doc2img", files.Docx("in.docx", "page one", "page two", "page three"), files.Dir, Ini, "1;3", files.Dir, "png", "", "72", "0", 0, "", false, "0", "0");
+            Assert.Equal("2", Files.Ini(Ini, "outputfiles")["filecount"]);
+            using (Bitmap one = new Bitmap(OutputFile(0)))
+            using (Bitmap three = new Bitmap(OutputFile(1)))
+            {
+                Assert.True(Dark(three, 0, 0, 595, 300, 0.5f) > Dark(one, 0, 0, 595, 300, 0.5f), "\"page three\" has more ink than \"page one\"");
+            }
+
+            new ToImg("ppt2img", files.Data("slides.pptx"), files.Dir, Ini, "2-3", files.Dir, "png", "", "72", "0", 0, "", false, "1", "0");
+            for (int n = 0; n < 2; n++)
+            {
+                using (Bitmap slide = new Bitmap(OutputFile(n)))
+                {
+                    Assert.True(Dark(slide, 0, 380, 400, 160, 0.95f) > 500, "slide " + (n + 2) + " holds watermark tiles");
+                }
+            }
+
+            new ToImg("xls2img", files.Workbook("in.xlsx", "one", "two"), files.Dir, Ini, "", files.Dir, "jpg", "", "72", "0", 0, "", false, "0", "0");
+            using (Image sheet = Image.FromFile(OutputFile(1)))
+            {
+                Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, sheet.RawFormat);
+            }
+        }
+
         /// <summary>How many pixels of the area are darker than the brightness given.</summary>
         private static int Dark(Bitmap bmp, int x, int y, int w, int h, float brightness)
         {
