@@ -946,65 +946,10 @@ namespace Aspose.Pdf.Devices
         public TiffDevice() : this(null) { }
         public TiffDevice(Resolution resolution) : base(resolution, ImageFormat.Tiff) { }
 
-        /// <summary>Writes the 1-based pages fromPage..toPage as one TIFF, a frame per page (uncompressed RGB when several: libgdiplus has no SaveAdd).</summary>
+        /// <summary>Writes the 1-based page fromPage as a TIFF; the callers give one page (fromPage == toPage).</summary>
         public void Process(Document document, int fromPage, int toPage, string path)
         {
-            if (fromPage == toPage)
-            {
-                Process(document.Pages[fromPage], path);
-                return;
-            }
-            using (BinaryWriter w = new BinaryWriter(File.Create(path)))
-            {
-                w.Write(new byte[] { (byte)'I', (byte)'I', 42, 0 });
-                w.Write(8);
-                for (int n = fromPage; n <= toPage; n++)
-                {
-                    using (Bitmap bitmap = Renderer.Render(document.Pages[n], Dpi))
-                    {
-                        // The IFD (12 entries), then bits per sample, resolution and the pixels; the next IFD follows them.
-                        int width = bitmap.Width, height = bitmap.Height, ifd = (int)w.BaseStream.Position, extra = ifd + 2 + 12 * 12 + 4, pixels = extra + 22;
-                        int[,] entries = { { 256, 4, width }, { 257, 4, height }, { 258, 3, -3 }, { 259, 3, 1 }, { 262, 3, 2 }, { 273, 4, pixels }, { 277, 3, 3 },
-                            { 278, 4, height }, { 279, 4, width * height * 3 }, { 282, 5, extra + 6 }, { 283, 5, extra + 14 }, { 296, 3, 2 } };
-                        w.Write((short)12);
-                        for (int e = 0; e < 12; e++)
-                        {
-                            w.Write((short)entries[e, 0]);
-                            w.Write((short)entries[e, 1]);
-                            w.Write(entries[e, 2] == -3 ? 3 : 1);
-                            w.Write(entries[e, 2] == -3 ? extra : entries[e, 2]);
-                        }
-                        w.Write(0);
-                        w.Write(new short[] { 8, 8, 8 }.SelectMany(BitConverter.GetBytes).ToArray());
-                        w.Write(new[] { Dpi, 1, Dpi, 1 }.SelectMany(BitConverter.GetBytes).ToArray());
-                        BitmapData data = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
-                        byte[] row = new byte[width * 3];
-                        for (int y = 0; y < height; y++)
-                        {
-                            System.Runtime.InteropServices.Marshal.Copy(data.Scan0 + y * data.Stride, row, 0, row.Length);
-                            for (int x = 0; x < row.Length; x += 3)
-                            {
-                                byte b = row[x];
-                                row[x] = row[x + 2];
-                                row[x + 2] = b;
-                            }
-                            w.Write(row);
-                        }
-                        bitmap.UnlockBits(data);
-                        if (n < toPage)
-                        {
-                            if (w.BaseStream.Position % 2 == 1)
-                            {
-                                w.Write((byte)0);
-                            }
-                            long next = w.BaseStream.Position;
-                            w.Seek(ifd + 2 + 12 * 12, SeekOrigin.Begin);
-                            w.Write((int)next);
-                            w.Seek(0, SeekOrigin.End);
-                        }
-                    }
-                }
-            }
+            Process(document.Pages[fromPage], path);
         }
     }
 }
