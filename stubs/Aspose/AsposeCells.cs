@@ -71,17 +71,7 @@ namespace Aspose.Cells
         /// <summary>Reads the stream from its start, whatever its position.</summary>
         public Workbook(Stream stream) => Load(stream);
 
-        private void Load(Stream stream)
-        {
-            MemoryStream ms = new MemoryStream();
-            if (stream.CanSeek)
-            {
-                stream.Position = 0;
-            }
-            stream.CopyTo(ms);
-            ms.Position = 0;
-            book = WorkbookFactory.Create(ms);
-        }
+        private void Load(Stream stream) => book = WorkbookFactory.Create(new MemoryStream(Streams.ReadAll(stream)));
 
         public WorksheetCollection Worksheets => new WorksheetCollection(book);
 
@@ -106,7 +96,7 @@ namespace Aspose.Cells
             }
             if (format == SaveFormat.Pdf)
             {
-                Put(stream, Pdf());
+                Streams.Put(stream, Pdf());
                 return;
             }
             IWorkbook b = book;
@@ -127,7 +117,7 @@ namespace Aspose.Cells
             using (MemoryStream ms = new MemoryStream())
             {
                 b.Write(ms, true);
-                Put(stream, ms.ToArray());
+                Streams.Put(stream, ms.ToArray());
             }
         }
 
@@ -137,7 +127,7 @@ namespace Aspose.Cells
             TxtSaveOptions txt = options as TxtSaveOptions;
             if (txt == null)
             {
-                Put(stream, Pdf());
+                Streams.Put(stream, Pdf());
                 return;
             }
             ISheet s = book.GetSheetAt(book.ActiveSheetIndex);
@@ -156,7 +146,7 @@ namespace Aspose.Cells
                 }
                 sb.Append("\r\n");
             }
-            Put(stream, new UTF8Encoding(false).GetBytes(sb.ToString()));
+            Streams.Put(stream, new UTF8Encoding(false).GetBytes(sb.ToString()));
         }
 
         private byte[] Pdf()
@@ -174,18 +164,6 @@ namespace Aspose.Cells
                 }
             }
             return PdfText.Write(pages);
-        }
-
-        /// <summary>Writes the bytes from the stream's start and cuts it there; leaves it open.</summary>
-        private static void Put(Stream stream, byte[] data)
-        {
-            if (stream.CanSeek)
-            {
-                stream.SetLength(0);
-                stream.Position = 0;
-            }
-            stream.Write(data, 0, data.Length);
-            stream.Flush();
         }
 
         /// <summary>Closes the NPOI workbook; sheets copied out before are not affected.</summary>
@@ -769,13 +747,7 @@ namespace Aspose.Cells.Drawing
         /// <summary>Adds the image (read from the stream's start) at that cell, scaled by the percentages; returns its index.</summary>
         public int Add(int upperLeftRow, int upperLeftColumn, Stream stream, int widthScalePercent, int heightScalePercent)
         {
-            if (stream.CanSeek)
-            {
-                stream.Position = 0;
-            }
-            MemoryStream ms = new MemoryStream();
-            stream.CopyTo(ms);
-            byte[] data = ms.ToArray();
+            byte[] data = Streams.ReadAll(stream);
             int w, h;
             PictureType type;
             using (SD.Image img = SD.Image.FromStream(new MemoryStream(data)))

@@ -90,7 +90,7 @@ namespace Aspose.Pdf
         public Document() { Pages = new PageCollection(); }
         public Document(string path) : this(File.ReadAllBytes(path), null) { }
         public Document(string path, string password) : this(File.ReadAllBytes(path), password) { }
-        public Document(Stream stream) : this(ReadAll(stream), null) { }
+        public Document(Stream stream) : this(Streams.ReadAll(stream), null) { }
 
         private Document(byte[] bytes, string password) : this()
         {
@@ -143,7 +143,7 @@ namespace Aspose.Pdf
         /// <summary>Writes a .docx (DocSaveOptions) or .xlsx (ExcelSaveOptions) with the pages' text into the stream from its start.</summary>
         public void Save(Stream stream, SaveOptions options)
         {
-            Restart(stream);
+            Streams.Restart(stream);
             if (options is ExcelSaveOptions)
             {
                 NPOI.XSSF.UserModel.XSSFWorkbook book = new NPOI.XSSF.UserModel.XSSFWorkbook();
@@ -231,27 +231,6 @@ namespace Aspose.Pdf
                 builder.AddPage(595, 842);
             }
             return builder.Build();
-        }
-
-        internal static byte[] ReadAll(Stream stream)
-        {
-            if (stream.CanSeek)
-            {
-                stream.Position = 0;
-            }
-            MemoryStream copy = new MemoryStream();
-            stream.CopyTo(copy);
-            return copy.ToArray();
-        }
-
-        /// <summary>Makes a stream be written from its start and cut there.</summary>
-        internal static void Restart(Stream stream)
-        {
-            if (stream.CanSeek)
-            {
-                stream.SetLength(0);
-                stream.Position = 0;
-            }
         }
 
         /// <summary>The text without characters that XML cannot hold.</summary>
@@ -568,7 +547,7 @@ namespace Aspose.Pdf
     {
         private readonly byte[] data;
 
-        public ImageStamp(Stream stream) { data = Document.ReadAll(stream); }
+        public ImageStamp(Stream stream) { data = Streams.ReadAll(stream); }
 
         public ImageStamp(string path) { data = File.ReadAllBytes(path); }
 
@@ -812,7 +791,7 @@ namespace Aspose.Pdf
             {
                 if (stream != null)
                 {
-                    Document.Restart(stream);
+                    Streams.Restart(stream);
                 }
                 ImageCodecInfo codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == format.Guid);
                 EncoderParameters parameters = new EncoderParameters(format.Guid == ImageFormat.Jpeg.Guid ? 1 : 0);

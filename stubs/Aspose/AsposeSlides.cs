@@ -57,13 +57,7 @@ namespace Aspose.Slides
                 Height = SlideSize.Size.Height,
                 Lines = ((Slide)slides[n - 1]).OfType<AutoShape>().SelectMany(shape => shape.Lines).ToList()
             });
-            byte[] pdf = PdfText.Write(pages);
-            if (stream.CanSeek)
-            {
-                stream.Position = 0;
-                stream.SetLength(0);
-            }
-            stream.Write(pdf, 0, pdf.Length);
+            Streams.Put(stream, PdfText.Write(pages));
         }
 
         /// <summary>Does nothing: the content was read when the file was opened.</summary>

@@ -107,13 +107,13 @@ namespace Aspose.Words
         public void Save(string path, SaveFormat format) { File.WriteAllBytes(path, Bytes(format)); }
 
         /// <summary>Writes the document into stream from its start.</summary>
-        public void Save(Stream stream, SaveFormat format) { Write(stream, Bytes(format)); }
+        public void Save(Stream stream, SaveFormat format) { Streams.Put(stream, Bytes(format)); }
 
         /// <summary>Writes the document into stream from its start, as options say.</summary>
         public void Save(Stream stream, SaveOptions options)
         {
             ImageSaveOptions image = options as ImageSaveOptions;
-            Write(stream, image != null ? Image(image) : Bytes(options.SaveFormat));
+            Streams.Put(stream, image != null ? Image(image) : Bytes(options.SaveFormat));
         }
 
         private byte[] Bytes(SaveFormat format)
@@ -142,14 +142,6 @@ namespace Aspose.Words
                 bmp.Save(ms, options.SaveFormat == SaveFormat.Png ? ImageFormat.Png : ImageFormat.Jpeg);
                 return ms.ToArray();
             }
-        }
-
-        private static void Write(Stream stream, byte[] bytes)
-        {
-            if (stream.CanSeek) { stream.Position = 0; stream.SetLength(0); }
-            stream.Write(bytes, 0, bytes.Length);
-            stream.Flush();
-            if (stream.CanSeek) stream.Position = 0;
         }
 
         /// <summary>Copies the parts and hyperlinks that the imported elements refer to, and renumbers them.</summary>
