@@ -35,11 +35,15 @@ namespace PubOperate
                         // The document is opened with the matching password; a wrong password
                         // throws and lands in the catch, which reports -1.
                         Aspose.Pdf.Document AsposePdfDoc = new Aspose.Pdf.Document(pathList[i], pwdList[i]);
-                        // A file that opens with zero pages adds no entry, so the output list can
-                        // end up shorter than the input list.
+                        // A file that opens with zero pages is reported as -1, so the output keeps
+                        // one entry per input.
                         if (AsposePdfDoc.Pages.Count > 0)
                         {
                             result.Add("0");
+                        }
+                        else
+                        {
+                            result.Add("-1");
                         }
                         // Memory is released per file so a long batch does not hold every opened
                         // document at once.

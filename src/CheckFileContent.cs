@@ -24,19 +24,19 @@ namespace PubOperate
         {
             //初始化默认值
             intResult = -1;
-            // Stays -1 until strLimitPageNum is parsed; the page loops never hit a count of -1, so
-            // an unparsed limit means no cap.
+            // Stays -1 until strLimitPageNum is parsed; a limit that does not parse stops the
+            // check before any page is read.
             intDefaultPageNum = -1;
             try
             {
+                // A non-numeric limit throws here, before the file is opened, and the outer catch
+                // logs it with intResult left at -1.
+                intDefaultPageNum = int.Parse(strLimitPageNum);
                 bool xresult = false;
                 //检测文档类型
                 AsPoseFile xAsFile = new AsPoseFile(strFilePath, "",strFilePwd,ref xresult);
                 if (xresult)
                 {
-                    // A non-numeric limit throws here, and the outer catch logs it with intResult
-                    // left at -1.
-                    intDefaultPageNum = int.Parse(strLimitPageNum);
                     //获取PDF指定页的文字
                     if (xAsFile.pdfFile != null)
                     {

@@ -65,6 +65,7 @@ namespace PubOperate
                             pdfDoc.FreeMemory();
                             pdfDoc.Dispose();
                         }
+                        PdfInfo.Close();
                     }
                     else if (ExtensionFile == ".doc" || ExtensionFile == ".docx" || ExtensionFile == ".wps")
                     {
@@ -106,9 +107,9 @@ namespace PubOperate
         public static int GetFilePagesByFile(string filePath,string iniPath)
         {
             // The INI folder is created first so the write at the end does not fail; a bare file
-            // name gives an empty folder and throws here.
+            // name has no folder to create.
             string folderPath = Path.GetDirectoryName(iniPath);
-            if (!Directory.Exists(folderPath))
+            if (!string.IsNullOrEmpty(folderPath) && !Directory.Exists(folderPath))
             {
                 Directory.CreateDirectory(folderPath);
             }
@@ -152,6 +153,7 @@ namespace PubOperate
                             pdfDoc.FreeMemory();
                             pdfDoc.Dispose();
                         }
+                        PdfInfo.Close();
                     }
                     else if (ExtensionFile == ".doc" || ExtensionFile == ".docx" || ExtensionFile == ".wps")
                     {
@@ -222,17 +224,17 @@ namespace PubOperate
         public static int getFileFirstPageWH(string filePath, string iniPath)
         {
             string folderPath = Path.GetDirectoryName(iniPath);
-            if (!Directory.Exists(folderPath))
+            if (!string.IsNullOrEmpty(folderPath) && !Directory.Exists(folderPath))
             {
                 Directory.CreateDirectory(folderPath);
             }
             List<string> result = new List<string>();
-            // Set outside the loop, so a missing file or a failed read repeats the previous file's
-            // value; it is empty only before the first success.
-            string SigleContent = "";
             string[] filePathList = filePath.Split('|');
             for (int i = 0; i < filePathList.Length; i++)
             {
+                // Set for each file, so a missing file, an unknown type or a failed read gives an
+                // empty entry.
+                string SigleContent = "";
                 pubMethod.writelog(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "errlog.txt"), filePathList[i]);
                 try
                 {
@@ -271,6 +273,7 @@ namespace PubOperate
                             pdfDoc.FreeMemory();
                             pdfDoc.Dispose();
                         }
+                        PdfInfo.Close();
                     }
                     else if (ExtensionFile == ".doc" || ExtensionFile == ".docx" || ExtensionFile == ".wps")
                     {
@@ -307,8 +310,8 @@ namespace PubOperate
                         // the whole first sheet, not a printed page.
                         pdfFile_bak.Save(pdfStream, pdfOptions);
 
-                        // The stream is not rewound after saving, so it is read from its current
-                        // position.
+                        // The stream is rewound after saving, so the PDF is read from its start.
+                        pdfStream.Position = 0;
                         Aspose.Pdf.Document PdfFile_xls = new Aspose.Pdf.Document(pdfStream);
                         Aspose.Pdf.Page p = PdfFile_xls.Pages[1];
                         SigleContent = string.Format("firstpageWidth={0}\r\nfirstpageHeight={1}", p.BleedBox.Width.ToString(), p.BleedBox.Height.ToString());

@@ -73,16 +73,6 @@ namespace PubOperate
                         wordFile.AppendDocument(subDoc, ImportFormatMode.KeepSourceFormatting);
                         TheFileStream.Close();
                         TheFileStream.Dispose();
-                        // Source files are deleted as soon as they are merged; a later failure
-                        // leaves earlier inputs already removed.
-                        try
-                        {
-                            if (System.IO.File.Exists(SigleWordFile))
-                            {
-                                System.IO.File.Delete(SigleWordFile);
-                            }
-                        }
-                        catch { }
                     }
                 }
                 if (outfile.ToLower().EndsWith(".doc"))
@@ -92,6 +82,19 @@ namespace PubOperate
                 else
                 {
                     wordFile.Save(outfile, Aspose.Words.SaveFormat.Docx);
+                }
+                // Source files are deleted only once the merged file is saved; a failure before
+                // that leaves every input in place.
+                foreach (string SigleWordFile in NewInfiles)
+                {
+                    try
+                    {
+                        if (System.IO.File.Exists(SigleWordFile))
+                        {
+                            System.IO.File.Delete(SigleWordFile);
+                        }
+                    }
+                    catch { }
                 }
                 //Word整理结束
             }
@@ -120,17 +123,20 @@ namespace PubOperate
                         TheFileStream.Close();
                         TheFileStream.Dispose();
                         subDoc.Dispose();
-                        try
-                        {
-                            if (System.IO.File.Exists(SigleWordFile))
-                            {
-                                System.IO.File.Delete(SigleWordFile);
-                            }
-                        }
-                        catch { }
                     }
                 }
                 xlsFile.Save(outfile);
+                foreach (string SigleWordFile in NewInfiles)
+                {
+                    try
+                    {
+                        if (System.IO.File.Exists(SigleWordFile))
+                        {
+                            System.IO.File.Delete(SigleWordFile);
+                        }
+                    }
+                    catch { }
+                }
                 //Excel整理结束
             }
             else if (outfile.ToLower().EndsWith(".txt")|| outfile.ToLower().EndsWith(".srt"))

@@ -19,7 +19,7 @@ namespace PubOperate
         /// </summary>
         public static int Save2LocalFiles(string type,string outfile,string content)
         {
-            // Any type other than "doc" or "xlsx" writes nothing and still returns 0.
+            // Any type other than "doc" or "xlsx" writes nothing and returns -1.
             if ("doc" == type)
             {
                 //把内容保存到word
@@ -41,6 +41,10 @@ namespace PubOperate
                     cells[i, 0].PutValue(lines[i]);
                 }
                 wk.Save(outfile);
+            }
+            else
+            {
+                return -1;
             }
             return 0;
         }

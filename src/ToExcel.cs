@@ -87,6 +87,7 @@ namespace PubOperate
                             }
                             iniHelp.Write(iniPath, "progress", "progress", (progStart + (progEnd - progStart) / 2).ToString(), "");
                             CToexcel(tdp.pdfoutFile, strnewOutPath, iniPath, listPages, tempFolder,oneSheet,progStart + (progEnd - progStart) / 2, progEnd);
+                            tdp.pdfoutFile.Dispose();
                             iniHelp.Write(iniPath, "progress", "progress", progEnd.ToString(), "");
                             iniHelp.Write(iniPath, "outputfiles", "file_" + i, strnewOutPath, "");
                         }
@@ -102,6 +103,7 @@ namespace PubOperate
                             }
                             iniHelp.Write(iniPath, "progress", "progress", (progStart + (progEnd - progStart) / 2).ToString(), "");
                             CToexcel(tdp.pdfoutFile, strnewOutPath, iniPath, listPages, tempFolder, oneSheet, progStart + (progEnd - progStart) / 2, progEnd);
+                            tdp.pdfoutFile.Dispose();
                             iniHelp.Write(iniPath, "progress", "progress", progEnd.ToString(), "");
                             iniHelp.Write(iniPath, "outputfiles", "file_" + i, strnewOutPath, "");
                         }
@@ -117,6 +119,7 @@ namespace PubOperate
                             }
                             iniHelp.Write(iniPath, "progress", "progress", (progStart + (progEnd - progStart) / 2).ToString(), "");
                             CToexcel(tdp.pdfoutFile, strnewOutPath, iniPath, listPages, tempFolder, oneSheet, progStart + (progEnd - progStart) / 2, progEnd);
+                            tdp.pdfoutFile.Dispose();
                             iniHelp.Write(iniPath, "progress", "progress", progEnd.ToString(), "");
                             iniHelp.Write(iniPath, "outputfiles", "file_" + i, strnewOutPath, "");
                         }
@@ -280,14 +283,14 @@ namespace PubOperate
 
                     // Progress moves in proportion to the pages done, within the share kept for
                     // export.
-                    iniHelp.Write(iniPath, "progress", "progress", (j * (intTimes - intResidue - 1) / (pageList.Count) + progStart).ToString(), "");
+                    iniHelp.Write(iniPath, "progress", "progress", (j * (intTimes - 1) / (pageList.Count) + progStart).ToString(), "");
                 }
                 wbTemp.Save(fsTemp, Aspose.Cells.SaveFormat.Auto);
                 fsTemp.Close();
                 fsTemp.Dispose();
             }
             // Marks the end of export. The held-back points cover the merge.
-            iniHelp.Write(iniPath, "progress", "progress", (progStart + intTimes - intResidue).ToString(), "");
+            iniHelp.Write(iniPath, "progress", "progress", (progStart + intTimes).ToString(), "");
             Workbook wbOut = new Workbook();
             wbOut.Worksheets.Clear();
 
@@ -379,7 +382,7 @@ namespace PubOperate
             nAilqWH_W = nAilqWH_H = nAilqW;
             if (nImgWidth > nWidth || nImgHeight > nHeight)
             {
-                if (nImgWidth / nImgHeight > nWidth / nHeight)
+                if ((double)nImgWidth / nImgHeight > nWidth / nHeight)
                 {
                     nAilqWH_W = nAilqWH_H = (nWidth / nImgWidth) * nAilqW;
                 }

@@ -319,8 +319,8 @@ namespace PubOperate
             for (int j = 1; j <= batchCout; j++)
             {
                 // Clears the previous batch's content so each temp docx holds only its own batch's
-                // pages.
-                foreach (Aspose.Words.Node node in mergeDoc.ChildNodes)
+                // pages. The nodes are listed first, as removing them changes ChildNodes.
+                foreach (Aspose.Words.Node node in mergeDoc.ChildNodes.ToArray())
                 {
                     node.Remove();
                 }
@@ -405,6 +405,7 @@ namespace PubOperate
                 FileStream outFileStream = new FileStream(waterPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 Aspose.Words.Document doc3 = new Aspose.Words.Document(outFileStream);
                 bigDoc.AppendDocument(doc3, Aspose.Words.ImportFormatMode.KeepSourceFormatting);
+                outFileStream.Close();
             }
             // The .doc and .wps outputs are both saved in binary Doc format. Any other name is
             // saved in the format implied by its extension.

@@ -80,6 +80,9 @@ namespace PubOperate.Tests
             Dictionary<string, string> ini = Files.Ini(Ini, "filepagenum");
             Assert.Equal("", ini["firstpageInfo"]);
             Assert.Equal("595", ini["firstpageWidth"]);
+
+            // A missing file after a read one gets an empty entry, not the size before it.
+            Assert.Equal("firstpageWidth=595\r\nfirstpageHeight=842|", Files.Console(() => GetFilePageCount.getFileFirstPageWH(files.Path("a.pdf") + "|" + files.Path("missing.pdf"), Ini)));
         }
 
         [Fact]
@@ -98,6 +101,11 @@ namespace PubOperate.Tests
             Assert.Equal(0, MergeFile.MergeAllFiles(files.Path("a.txt") + "|" + files.Path("b.srt"), files.Path("all.txt")));
             Assert.Equal("x\r\ny\r\nz\r\n", File.ReadAllText(files.Path("all.txt")));
             Assert.Equal(-1, MergeFile.MergeAllFiles("", files.Path("none.txt")));
+
+            // A merge that fails on a later input deletes none of the inputs.
+            File.WriteAllText(files.Path("bad.docx"), "not a docx");
+            Assert.ThrowsAny<Exception>(() => MergeFile.MergeAllFiles(files.Docx("c.docx", "gamma") + "|" + files.Path("bad.docx"), files.Path("none.docx")));
+            Assert.True(File.Exists(files.Path("c.docx")));
         }
 
         [Fact]

@@ -860,6 +860,9 @@ namespace Aspose.Pdf.Facades
         }
 
         public bool IsEncrypted { get; private set; }
+
+        /// <summary>BindPdf keeps nothing open, so there is nothing to release.</summary>
+        public void Close() { }
     }
 }
 
