@@ -68,6 +68,10 @@ namespace PubOperate
                     string str = "";
                     for (int i = 0; i < arrPageNums.Length; i++)
                     {
+                        // A long picture or GIF is made per group; with several groups each one is
+                        // named with its group's number, and its file_N entries follow the
+                        // previous group's.
+                        string strLongPicPath = arrPageNums.Length > 1 ? outPath + "_" + (i + 1) : outPath;
                         if (isLongPic != "1")
                         {
                             strOutImgFolder = string.Empty; ;
@@ -151,14 +155,15 @@ namespace PubOperate
                                 if (fileExt.ToLower() == "gif")
                                 {
                                     // The GIF branch records only one output entry, "_0.gif"
-                                    // appended to outPath.
-                                    ToLongPic.toGifWithFolder(Path.GetDirectoryName(ToLongPic.getIniFiles(tempOutputFolder)[0]), outPath);
-                                    iniHelp.Write(iniPath, "outputfiles", "file_0", outPath + "_0.gif");
+                                    // appended to the group's path.
+                                    ToLongPic.toGifWithFolder(Path.GetDirectoryName(ToLongPic.getIniFiles(tempOutputFolder)[0]), strLongPicPath);
+                                    iniHelp.Write(iniPath, "outputfiles", "file_" + nFileNum, strLongPicPath + "_0.gif");
+                                    nFileCount = 1;
                                 }
                                 else
                                 {
-                                    string path = ToLongPic.toLongPicByPaths(ToLongPic.getIniFiles(tempOutputFolder), outPath + ".jpg");
-                                    int index = 0;
+                                    string path = ToLongPic.toLongPicByPaths(ToLongPic.getIniFiles(tempOutputFolder), strLongPicPath + ".jpg");
+                                    int index = nFileNum;
                                     // The join returns a comma-separated list of paths. A path
                                     // that itself contains a comma would be split wrongly here.
                                     foreach (string item0 in path.Split(','))
@@ -173,14 +178,15 @@ namespace PubOperate
                                         iniHelp.Write(iniPath, "outputfiles", "file_" + index, outFilePath);
                                         index++;
                                     }
+                                    nFileCount = index - nFileNum;
                                 }
-                                // Removal of the temp folder is best effort. A non-empty folder
-                                // makes the delete throw, and the exception is swallowed.
+                                // Removal of the temp folder, with the pages rendered into it, is
+                                // best effort: an error is swallowed.
                                 try
                                 {
                                     if (Directory.Exists(tempFolderPath1))
                                     {
-                                        Directory.Delete(tempFolderPath1);
+                                        Directory.Delete(tempFolderPath1, true);
                                     }
                                 }
                                 catch { };
@@ -233,13 +239,14 @@ namespace PubOperate
                                    Quality, Kind, nWatermark, strWatermarkPath, bImgMerge, progStart, progEnd);
                                 if (fileExt.ToLower() == "gif")
                                 {
-                                    ToLongPic.toGifWithFolder(Path.GetDirectoryName(ToLongPic.getIniFiles(tempOutputFolder)[0]), outPath);
-                                    iniHelp.Write(iniPath, "outputfiles", "file_0", outPath + "_0.gif");
+                                    ToLongPic.toGifWithFolder(Path.GetDirectoryName(ToLongPic.getIniFiles(tempOutputFolder)[0]), strLongPicPath);
+                                    iniHelp.Write(iniPath, "outputfiles", "file_" + nFileNum, strLongPicPath + "_0.gif");
+                                    nFileCount = 1;
                                 }
                                 else
                                 {
-                                    string path = ToLongPic.toLongPicByPaths(ToLongPic.getIniFiles(tempOutputFolder), outPath + ".jpg");
-                                    int index = 0;
+                                    string path = ToLongPic.toLongPicByPaths(ToLongPic.getIniFiles(tempOutputFolder), strLongPicPath + ".jpg");
+                                    int index = nFileNum;
                                     foreach (string item0 in path.Split(','))
                                     {
                                         string outFilePath = item0;
@@ -252,12 +259,13 @@ namespace PubOperate
                                         iniHelp.Write(iniPath, "outputfiles", "file_" + index, outFilePath);
                                         index++;
                                     }
+                                    nFileCount = index - nFileNum;
                                 }
                                 try
                                 {
                                     if (Directory.Exists(tempFolderPath1))
                                     {
-                                        Directory.Delete(tempFolderPath1);
+                                        Directory.Delete(tempFolderPath1, true);
                                     }
                                 }
                                 catch (System.SystemException) { };
@@ -267,7 +275,7 @@ namespace PubOperate
                                 PDFCIMG(asFile.pdfFile, str, "", iniPath, tempFolder, fileExt, filePwd,
                                     Quality, Kind, nWatermark, strWatermarkPath, bImgMerge, (progEnd - progStart) / 2 + progStart, progEnd);
                             }
-                            nFileNum += asFile.pdfFile.Pages.Count;
+                            nFileNum += nFileCount;
                             iniHelp.Write(iniPath, "progress", "progress", progEnd.ToString());
                         }
                         else if (asFile.pptFile != null)
@@ -306,13 +314,14 @@ namespace PubOperate
                                    Quality, Kind, nWatermark, strWatermarkPath, bImgMerge, progStart, progEnd);
                                 if (fileExt.ToLower() == "gif")
                                 {
-                                    ToLongPic.toGifWithFolder(Path.GetDirectoryName(ToLongPic.getIniFiles(tempOutputFolder)[0]), outPath);
-                                    iniHelp.Write(iniPath, "outputfiles", "file_0", outPath + "_0.gif");
+                                    ToLongPic.toGifWithFolder(Path.GetDirectoryName(ToLongPic.getIniFiles(tempOutputFolder)[0]), strLongPicPath);
+                                    iniHelp.Write(iniPath, "outputfiles", "file_" + nFileNum, strLongPicPath + "_0.gif");
+                                    nFileCount = 1;
                                 }
                                 else
                                 {
-                                    string path = ToLongPic.toLongPicByPaths(ToLongPic.getIniFiles(tempOutputFolder), outPath + ".jpg");
-                                    int index = 0;
+                                    string path = ToLongPic.toLongPicByPaths(ToLongPic.getIniFiles(tempOutputFolder), strLongPicPath + ".jpg");
+                                    int index = nFileNum;
                                     foreach (string item0 in path.Split(','))
                                     {
                                         string outFilePath = item0;
@@ -325,12 +334,13 @@ namespace PubOperate
                                         iniHelp.Write(iniPath, "outputfiles", "file_" + index, outFilePath);
                                         index++;
                                     }
+                                    nFileCount = index - nFileNum;
                                 }
                                 try
                                 {
                                     if (Directory.Exists(tempFolderPath1))
                                     {
-                                        Directory.Delete(tempFolderPath1);
+                                        Directory.Delete(tempFolderPath1, true);
                                     }
                                 }
                                 catch { };
@@ -341,7 +351,7 @@ namespace PubOperate
                                     Quality, Kind, nWatermark, strWatermarkPath, bImgMerge, (progEnd - progStart) / 2 + progStart, progEnd);
                             }
 
-                            nFileNum += asFile.pdfFile.Pages.Count;
+                            nFileNum += nFileCount;
                             iniHelp.Write(iniPath, "progress", "progress", progEnd.ToString());
                         }
                         else if (asFile.excelFile != null)
@@ -384,13 +394,14 @@ namespace PubOperate
                                        Quality, Kind, nWatermark, strWatermarkPath, bImgMerge, progStart, progEnd);
                                     if (fileExt.ToLower() == "gif")
                                     {
-                                        ToLongPic.toGifWithFolder(Path.GetDirectoryName(ToLongPic.getIniFiles(tempOutputFolder)[0]), outPath);
-                                        iniHelp.Write(iniPath, "outputfiles", "file_0", outPath + "_0.gif");
+                                        ToLongPic.toGifWithFolder(Path.GetDirectoryName(ToLongPic.getIniFiles(tempOutputFolder)[0]), strLongPicPath);
+                                        iniHelp.Write(iniPath, "outputfiles", "file_" + nFileNum, strLongPicPath + "_0.gif");
+                                        nFileCount = 1;
                                     }
                                     else
                                     {
-                                        string path = ToLongPic.toLongPicByPaths(ToLongPic.getIniFiles(tempOutputFolder), outPath + ".jpg");
-                                        int index = 0;
+                                        string path = ToLongPic.toLongPicByPaths(ToLongPic.getIniFiles(tempOutputFolder), strLongPicPath + ".jpg");
+                                        int index = nFileNum;
                                         foreach (string item0 in path.Split(','))
                                         {
                                             string outFilePath = item0;
@@ -403,12 +414,13 @@ namespace PubOperate
                                             iniHelp.Write(iniPath, "outputfiles", "file_" + index, outFilePath);
                                             index++;
                                         }
+                                        nFileCount = index - nFileNum;
                                     }
                                     try
                                     {
                                         if (Directory.Exists(tempFolderPath1))
                                         {
-                                            Directory.Delete(tempFolderPath1);
+                                            Directory.Delete(tempFolderPath1, true);
                                         }
                                     }
                                     catch { };
@@ -419,7 +431,7 @@ namespace PubOperate
                                       Quality, Kind, nWatermark, strWatermarkPath, bImgMerge, (progEnd - progStart) / 2 + progStart, progEnd);
                                 }
 
-                                nFileNum += asFile.pdfFile.Pages.Count;
+                                nFileNum += nFileCount;
                                 iniHelp.Write(iniPath, "progress", "progress", progEnd.ToString());
                             }
                             else
@@ -862,7 +874,12 @@ namespace PubOperate
                     // Saved in the format that fileExt names; emf and wmf have no encoder and
                     // fall back to png data.
                     newBmp.Save(fileOutPath1, imgFormat);
+                    graph.Dispose();
                     newBmp.Dispose();
+                    foreach (Bitmap img in imgs)
+                    {
+                        img.Dispose();
+                    }
                     imgs = null;
                 }
                 else
@@ -871,6 +888,7 @@ namespace PubOperate
                     // previous sheet's size, or 500×500 when no earlier sheet had one.
                     Bitmap newBmp = new Bitmap(nPicWidth > 0 ? nPicWidth : 500, nPicHeight > 0 ? nPicHeight : 500);
                     newBmp.Save(fileOutPath1, imgFormat);
+                    newBmp.Dispose();
                 }
 
                 pubMethod.memoryDispose(this);
@@ -1055,7 +1073,8 @@ namespace PubOperate
                 case "wmf":
                     bmpDevice.Process(pdfFile.Pages[nPageIndex], strImgPath + ".bmp");
                     Bitmap btm1 = new Bitmap(strImgPath + ".bmp");
-                    btm1.Save(strImgPath + ".wmf", System.Drawing.Imaging.ImageFormat.Tiff);
+                    // Saved as PDFCIMG saves the other .wmf pages.
+                    btm1.Save(strImgPath + ".wmf", System.Drawing.Imaging.ImageFormat.Wmf);
                     btm1.Dispose();
                     try
                     {

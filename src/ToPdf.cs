@@ -66,7 +66,17 @@ namespace PubOperate
                         bool boolCompress = false;
                         bool boolWHCompress = false;
                         int boundSize = 5000;
-                        System.Drawing.Image img = System.Drawing.Image.FromFile(strFname);
+                        System.Drawing.Image img;
+                        try
+                        {
+                            img = System.Drawing.Image.FromFile(strFname);
+                        }
+                        catch
+                        {
+                            // A file that is not an image is skipped; the other files still make
+                            // their pages.
+                            continue;
+                        }
                         System.Drawing.Imaging.FrameDimension frameDimension = new System.Drawing.Imaging.FrameDimension((Guid)img.FrameDimensionsList.GetValue(0));
                         // Every frame of a multi-frame image, such as TIFF or GIF, becomes its own
                         // page.
@@ -91,6 +101,7 @@ namespace PubOperate
 
                                 //旋转角度
                                 pubMethod.BitmapFlip(ObjBitmap, rotate, ref newBmp);
+                                ObjBitmap.Dispose();
                                 intWidth = newBmp.Width;
                                 intHeight = newBmp.Height;
 
@@ -165,8 +176,8 @@ namespace PubOperate
                             catch
                             {
                                 // If redrawing fails, the file is stamped directly from disk at
-                                // its pixel size. If that also fails, the frame is skipped and
-                                // progress still advances.
+                                // its pixel size. If that also fails, the frame's page is removed
+                                // and progress still advances.
                                 try
                                 {
                                     imgStamp = new ImageStamp(strFname);
@@ -176,6 +187,7 @@ namespace PubOperate
                                 #region 格式不支持
                                 catch
                                 {
+                                    pdfFile.Pages.Delete(new int[] { pdfFile.Pages.Count });
                                     if (newBmp != null)
                                     {
                                         newBmp.Dispose();
@@ -187,7 +199,7 @@ namespace PubOperate
                                     }
                                     // Progress is reported per file, not per frame, and scaled
                                     // into the range from progStart to progEnd-1.
-                                    iniHelp.Write(iniPath, "progress", "progress", ((i + 1) * (progEnd - 1) / filePathArray.Length + progStart).ToString());
+                                    iniHelp.Write(iniPath, "progress", "progress", ((i + 1) * (progEnd - progStart - 1) / filePathArray.Length + progStart).ToString());
                                     pubMethod.memoryDispose(this);
                                     continue;
                                 }
@@ -285,9 +297,10 @@ namespace PubOperate
                                 memoryStream.Close();
                                 memoryStream.Dispose();
                             }
-                            iniHelp.Write(iniPath, "progress", "progress", ((i + 1) * (progEnd - 1) / filePathArray.Length + progStart).ToString());
+                            iniHelp.Write(iniPath, "progress", "progress", ((i + 1) * (progEnd - progStart - 1) / filePathArray.Length + progStart).ToString());
                             pubMethod.memoryDispose(this);
                         }
+                        img.Dispose();
                     }
                 }
             }
@@ -536,12 +549,12 @@ namespace PubOperate
                     for (int k = 0; k < tempList.Count; k++)
                     {
                         Workbook tempBook = new Workbook(tempList[k]);
-                        // The stream is cleared for each workbook. Each save in the inner loop
-                        // overwrites it, so the PDF reflects the last save.
-                        tempMS.SetLength(0);
+                        // The stream is cleared before each save in the inner loop, so the PDF
+                        // reflects the last save.
                         for (int max = 0; max < tempBook.Worksheets.Count; max++)
                         {
                             tempBook.Worksheets[max].IsVisible = true;
+                            tempMS.SetLength(0);
                             tempBook.Save(tempMS, option);
                         }
 
@@ -573,6 +586,7 @@ namespace PubOperate
                         {
                             Document pdfDocFile = new Document(temppath);
                             pdfoutFile.Pages.Add(pdfDocFile.Pages);
+                            pdfDocFile.Dispose();
                         }
 
                         // When sheets are not one page each, every page is resized to the largest
@@ -615,6 +629,7 @@ namespace PubOperate
                         {
                             Document pdfDocFile = new Document(temppath);
                             pdfoutFile.Pages.Add(pdfDocFile.Pages);
+                            pdfDocFile.Dispose();
                         }
 
                         if (strSplitPage != "1")
@@ -667,8 +682,7 @@ namespace PubOperate
                 tempList.Add(temppath);
                 p.Dispose();
             }
-            // The source workbook is disposed here, so the caller must not use it afterwards.
-            workbook.Dispose();
+            // The source workbook is left open: every page range of the caller splits it again.
         }
         #endregion
 
@@ -889,7 +903,8 @@ namespace PubOperate
                         Page pdfpage = pdfoutFile.Pages.Add();
 
                         System.IO.MemoryStream ms = new System.IO.MemoryStream();
-                        option.PageSet = new Aspose.Words.Saving.PageSet(pageList[i]);
+                        // PageSet takes the 0-based index of the 1-based page.
+                        option.PageSet = new Aspose.Words.Saving.PageSet(pageList[i] - 1);
                         wordFile.Save(ms, option);
 
                         System.Drawing.Bitmap img = new System.Drawing.Bitmap(ms);
@@ -905,6 +920,7 @@ namespace PubOperate
                         pdfpage.PageInfo.Margin.Left = 0;
                         pdfpage.PageInfo.Margin.Right = 0;
                         pdfpage.SetPageSize(img.Width, img.Height);
+                        img.Dispose();
                         //讲图片增加到PDF中
                         pdfpage.AddStamp((Aspose.Pdf.Stamp)imgStamp);
                         pdfpage.FreeMemory();

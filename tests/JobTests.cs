@@ -137,6 +137,12 @@ namespace PubOperate.Tests
             // "0:1:1": A4 landscape pages, each image fitted and scaled to 90%.
             new ToPdf("img2pdf", images, files.Dir, Ini, "", files.Dir, "pdf", 0, "", "0", "a4", "0:1:1");
             Assert.Equal(new[] { "842x595", "842x595" }, Files.PdfSizes(OutputFile(0)));
+
+            // A file that is not an image is skipped, and the files after it still make pages.
+            File.WriteAllText(files.Path("bad.png"), "not an image");
+            string[] parts = images.Split('|');
+            new ToPdf("img2pdf", parts[0] + "|" + files.Path("bad.png") + "|" + parts[1], files.Dir, Ini, "", files.Dir, "pdf", 0, "", "0", "mixed", "");
+            Assert.Equal(new[] { "200x100", "160x300" }, Files.PdfSizes(files.Path("mixed.pdf")));
         }
 
         [Theory]
@@ -247,6 +253,15 @@ namespace PubOperate.Tests
             using (Image gif = Image.FromFile(OutputFile(0)))
             {
                 Assert.Equal(3, gif.GetFrameCount(System.Drawing.Imaging.FrameDimension.Time));
+            }
+
+            // Each page-range group makes its own long picture, listed after the one before it.
+            new ToImg("pdf2img", pdf, files.Path("groups"), Ini, "1-2;3", files.Dir, "png", "", "72", "0", 0, "", false, "0", "1");
+            Assert.Equal("2", Files.Ini(Ini, "outputfiles")["filecount"]);
+            using (Image first = Image.FromFile(OutputFile(0)))
+            using (Image second = Image.FromFile(OutputFile(1)))
+            {
+                Assert.Equal(new[] { new Size(595, 2 * 842), new Size(595, 842) }, new[] { first.Size, second.Size });
             }
         }
 

@@ -127,10 +127,10 @@ namespace Aspose.Words
             }
         }
 
-        /// <summary>A white page (PageSet's 1-based page) at Resolution with its lines drawn.</summary>
+        /// <summary>A white page (PageSet's 0-based page index) at Resolution with its lines drawn.</summary>
         private byte[] Image(ImageSaveOptions options)
         {
-            TextPage page = new WordLayout(Body).Pages[options.PageSet.Page - 1];
+            TextPage page = new WordLayout(Body).Pages[options.PageSet.Page];
             double k = options.Resolution / 72.0;
             using (Bitmap bmp = new Bitmap((int)(page.Width * k), (int)(page.Height * k)))
             using (Graphics g = Graphics.FromImage(bmp))
@@ -575,7 +575,7 @@ namespace Aspose.Words.Saving
     /// <summary>A page to save.</summary>
     public class PageSet
     {
-        /// <summary>The page with the given 1-based number (as the callers pass it).</summary>
+        /// <summary>The page with the given 0-based index.</summary>
         public PageSet(int page) { Page = page; }
 
         internal int Page { get; private set; }
