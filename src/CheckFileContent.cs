@@ -121,7 +121,7 @@ namespace PubOperate
                         PageRange.Add(i);
                     }
                 }
-                int integer = 0;
+                int nReadPages = 0;
                 string pdfText = "";
                 for (int i = 0; i < PageRange.Count; i++)
                 {
@@ -129,7 +129,7 @@ namespace PubOperate
                     {
                         // The limit counts pages actually read, not positions in the list; a limit
                         // of 2 stops after two successful pages.
-                        if (integer == this.intDefaultPageNum)
+                        if (nReadPages == this.intDefaultPageNum)
                         {
                             break;
                         }
@@ -140,7 +140,7 @@ namespace PubOperate
                         pdfText += textAbsorber.Text.ToString();
                         // A page that throws is skipped without being counted, so the loop moves
                         // on to a later page in the range.
-                        integer++;
+                        nReadPages++;
                     }
                     catch { }
                 }
@@ -196,12 +196,12 @@ namespace PubOperate
                 // The LayoutCollector maps each node to the page where it starts; the page indexes
                 // it returns start at 1, the same as the range values.
                 Aspose.Words.Layout.LayoutCollector lc = new Aspose.Words.Layout.LayoutCollector(wordFile);
-                int integer = 0;
+                int nReadPages = 0;
                 for (int i = 0; i < PageRange.Count; i++)
                 {
                     try
                     {
-                        if (integer == this.intDefaultPageNum)
+                        if (nReadPages == this.intDefaultPageNum)
                         {
                             break;
                         }
@@ -229,7 +229,7 @@ namespace PubOperate
                                 break;
                             }
                         }
-                        integer++;
+                        nReadPages++;
                     }
                     catch { }
                 }
@@ -284,12 +284,12 @@ namespace PubOperate
                         PageRange.Add(i);
                     }
                 }
-                int integer = 0;
+                int nReadPages = 0;
                 for (int i = 0; i < PageRange.Count; i++)
                 {
                     try
                     {
-                        if (integer == this.intDefaultPageNum)
+                        if (nReadPages == this.intDefaultPageNum)
                         {
                             break;
                         }
@@ -312,7 +312,7 @@ namespace PubOperate
                         Array.Copy(byteNew, 0, bytesNew, 0, byteNew.Length);
                         Array.Copy(bytes, 0, bytesNew, byteNew.Length, bytes.Length);
                         byteNew = bytesNew;
-                        integer++;
+                        nReadPages++;
                     }
                     catch{}
                 }
@@ -368,13 +368,13 @@ namespace PubOperate
                         PageRange.Add(i);
                     }
                 }
-                int integer = 0;
+                int nReadPages = 0;
                 string strText = "";
                 for (int i = 0; i < PageRange.Count; i++)
                 {
                     try
                     {
-                        if (integer == this.intDefaultPageNum)
+                        if (nReadPages == this.intDefaultPageNum)
                         {
                             break;
                         }
@@ -391,7 +391,7 @@ namespace PubOperate
                                 strText += shape.TextFrame.Text;
                             }
                         }
-                        integer++;
+                        nReadPages++;
                     }
                     catch { }
                 }

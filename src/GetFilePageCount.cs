@@ -75,16 +75,16 @@ namespace PubOperate
                     }
                     else if (ExtensionFile == ".ppt" || ExtensionFile == ".pptx" || ExtensionFile == ".dps")
                     {
-                        Presentation pdfFile_bak = new Presentation(filePathList[i]);
-                        pageNum = pdfFile_bak.Slides.Count;
-                        pdfFile_bak.Dispose();
+                        Presentation pptFile = new Presentation(filePathList[i]);
+                        pageNum = pptFile.Slides.Count;
+                        pptFile.Dispose();
                     }
                     else if (ExtensionFile == ".xls" || ExtensionFile == ".xlsx"|| ExtensionFile == ".et")
                     {
                         // Sheets are counted as pages, whatever their print layout.
-                        Workbook pdfFile_bak = new Workbook(filePathList[i]);
-                        pageNum = pdfFile_bak.Worksheets.Count;
-                        pdfFile_bak.Dispose();
+                        Workbook excelFile = new Workbook(filePathList[i]);
+                        pageNum = excelFile.Worksheets.Count;
+                        excelFile.Dispose();
                     }
                 }
                 catch
@@ -161,15 +161,15 @@ namespace PubOperate
                     }
                     else if (ExtensionFile == ".ppt" || ExtensionFile == ".pptx" || ExtensionFile == ".dps")
                     {
-                        Presentation pdfFile_bak = new Presentation(filePathList[i]);
-                        pageNum = pdfFile_bak.Slides.Count;
-                        pdfFile_bak.Dispose();
+                        Presentation pptFile = new Presentation(filePathList[i]);
+                        pageNum = pptFile.Slides.Count;
+                        pptFile.Dispose();
                     }
                     else if (ExtensionFile == ".xls" || ExtensionFile == ".xlsx" || ExtensionFile == ".et")
                     {
-                        Workbook pdfFile_bak = new Workbook(filePathList[i]);
-                        pageNum = pdfFile_bak.Worksheets.Count;
-                        pdfFile_bak.Dispose();
+                        Workbook excelFile = new Workbook(filePathList[i]);
+                        pageNum = excelFile.Worksheets.Count;
+                        excelFile.Dispose();
                     }
                 }
                 catch
@@ -178,10 +178,10 @@ namespace PubOperate
                 }
                 result.Add(pageNum.ToString());
             }
-            string strtt = string.Join("|", result.ToArray());
-            Console.Write(strtt);
+            string strResult = string.Join("|", result.ToArray());
+            Console.Write(strResult);
             // The same '|' list written to the console is stored under [filepagenum] pagenum.
-            iniHelp.Write(iniPath, "filepagenum", "pagenum", strtt, "");
+            iniHelp.Write(iniPath, "filepagenum", "pagenum", strResult, "");
             return 1;
         }
 
@@ -292,7 +292,7 @@ namespace PubOperate
                     }
                     else if (ExtensionFile == ".xls" || ExtensionFile == ".xlsx" || ExtensionFile == ".et")
                     {
-                        Workbook pdfFile_bak = new Workbook(filePathList[i]);
+                        Workbook excelFile = new Workbook(filePathList[i]);
                         //装换参数
                         Aspose.Cells.PdfSaveOptions pdfOptions = new Aspose.Cells.PdfSaveOptions()
                         {
@@ -308,7 +308,7 @@ namespace PubOperate
 
                         // With one page per sheet, the rendered first PDF page shows the size of
                         // the whole first sheet, not a printed page.
-                        pdfFile_bak.Save(pdfStream, pdfOptions);
+                        excelFile.Save(pdfStream, pdfOptions);
 
                         // The stream is rewound after saving, so the PDF is read from its start.
                         pdfStream.Position = 0;
@@ -316,7 +316,7 @@ namespace PubOperate
                         Aspose.Pdf.Page p = PdfFile_xls.Pages[1];
                         SigleContent = string.Format("firstpageWidth={0}\r\nfirstpageHeight={1}", p.BleedBox.Width.ToString(), p.BleedBox.Height.ToString());
                         PdfFile_xls.Dispose();
-                        pdfFile_bak.Dispose();
+                        excelFile.Dispose();
                     }
                 }
                 catch
@@ -324,11 +324,11 @@ namespace PubOperate
                 }
                 result.Add(SigleContent);
             }
-            string strtt = string.Join("|", result.ToArray());
-            Console.Write(strtt);
+            string strResult = string.Join("|", result.ToArray());
+            Console.Write(strResult);
             // The leading CRLF places the first firstpageWidth= line on its own line, under the
             // firstpageInfo key.
-            iniHelp.Write(iniPath, "filepagenum", "firstpageInfo", "\r\n" + strtt, "");
+            iniHelp.Write(iniPath, "filepagenum", "firstpageInfo", "\r\n" + strResult, "");
             return 0;
         }
 

@@ -103,7 +103,7 @@ namespace PubOperate
                 Workbook xlsFile = new Workbook();
                 // The default sheet is cleared so the output holds only copied sheets.
                 xlsFile.Worksheets.Clear();
-                int integer_int = 0;
+                int nSheetNum = 0;
                 for (int i = 0; i < NewInfiles.Length; i++)
                 {
                     string SigleWordFile = NewInfiles[i];
@@ -111,14 +111,14 @@ namespace PubOperate
                     {
                         FileStream TheFileStream = new FileStream(SigleWordFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                         Workbook subDoc = new Workbook(TheFileStream);
-                        for (int integer = 0; integer < subDoc.Worksheets.Count; integer++)
+                        for (int sheetIndex = 0; sheetIndex < subDoc.Worksheets.Count; sheetIndex++)
                         {
-                            integer_int++;
+                            nSheetNum++;
                             // Sheets are named 1, 2, 3... across all inputs, so names never clash
                             // between files with the same sheet names.
-                            string strNewSheetName = integer_int.ToString();
+                            string strNewSheetName = nSheetNum.ToString();
                             xlsFile.Worksheets.Add(strNewSheetName);
-                            xlsFile.Worksheets[strNewSheetName].Copy(subDoc.Worksheets[integer]);
+                            xlsFile.Worksheets[strNewSheetName].Copy(subDoc.Worksheets[sheetIndex]);
                         }
                         TheFileStream.Close();
                         TheFileStream.Dispose();

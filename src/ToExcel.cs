@@ -295,7 +295,7 @@ namespace PubOperate
             wbOut.Worksheets.Clear();
 
             int intMaxRow = 0;
-            Worksheet worksheets = null;
+            Worksheet sheetOut = null;
             for (int i = 1; i <= nCountPart; i++)
             {
                 string strFileTempPath = Path.Combine(tempFolder, string.Format("{0}{1}.xls", strMutilFilePre, i));
@@ -308,13 +308,13 @@ namespace PubOperate
                     // one. intMaxRow is the running row offset.
                     if (oneSheet == "1")
                     {
-                        if (worksheets == null)
+                        if (sheetOut == null)
                         {
                             wbOut.Worksheets.Add();
-                            worksheets = wbOut.Worksheets[0];
+                            sheetOut = wbOut.Worksheets[0];
                         }
                         Range ragFrom = wbTemp.Worksheets[j].Cells.MaxDisplayRange;
-                        Range ragTo = worksheets.Cells.CreateRange(ragFrom.FirstRow + intMaxRow, ragFrom.FirstColumn, ragFrom.RowCount, ragFrom.ColumnCount);
+                        Range ragTo = sheetOut.Cells.CreateRange(ragFrom.FirstRow + intMaxRow, ragFrom.FirstColumn, ragFrom.RowCount, ragFrom.ColumnCount);
                         PasteOptions options = new PasteOptions();
                         options.PasteType = PasteType.All;
                         options.SkipBlanks = true;
@@ -375,20 +375,20 @@ namespace PubOperate
             // is scaled to 600/1200*100 = 50%.
             double nWidth = 600;
             double nHeight = 300;
-            double nAilqW = 100;
-            double nAilqWH_W = nAilqW;
-            double nAilqWH_H = nAilqW;
+            double nScale = 100;
+            double nScaleW = nScale;
+            double nScaleH = nScale;
 
-            nAilqWH_W = nAilqWH_H = nAilqW;
+            nScaleW = nScaleH = nScale;
             if (nImgWidth > nWidth || nImgHeight > nHeight)
             {
                 if ((double)nImgWidth / nImgHeight > nWidth / nHeight)
                 {
-                    nAilqWH_W = nAilqWH_H = (nWidth / nImgWidth) * nAilqW;
+                    nScaleW = nScaleH = (nWidth / nImgWidth) * nScale;
                 }
                 else
                 {
-                    nAilqWH_W = nAilqWH_H = nHeight / nImgHeight * nAilqW;
+                    nScaleW = nScaleH = nHeight / nImgHeight * nScale;
                 }
             }
 
@@ -399,7 +399,7 @@ namespace PubOperate
             {
                 iMaxRow--;
             }
-            excelFile.Worksheets[0].Pictures.Add(iMaxRow, 0, ImgStream, (int)nAilqWH_W, (int)nAilqWH_H);
+            excelFile.Worksheets[0].Pictures.Add(iMaxRow, 0, ImgStream, (int)nScaleW, (int)nScaleH);
             if (excelFile.Worksheets[0].Pictures.Count > 0)
             {
 

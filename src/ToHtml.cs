@@ -196,9 +196,9 @@ namespace PubOperate
                 td.Start();
                 int n = 1;
                 int n2 = n;
-                int cun = pdfFile.Pages.Count;
+                int pageCount = pdfFile.Pages.Count;
                 // With zero pages the method returns at once, without waiting for the worker.
-                if (cun == 0) return;
+                if (pageCount == 0) return;
                 int itmp = 1;
                 while (t.threadResult == 0)
                 {
@@ -216,20 +216,20 @@ namespace PubOperate
                     {
                         // Until the folder exists, progress advances one page per pass on a timer.
                         // Larger documents wait longer between passes (1, 2, 3 or 5 seconds).
-                        if (itmp < cun)
+                        if (itmp < pageCount)
                         {
                             itmp++;
-                            iniHelp.Write(iniPath, "progress", "progress", (itmp * (progEnd - progStart - 1) / (cun) + progStart).ToString(), "");
+                            iniHelp.Write(iniPath, "progress", "progress", (itmp * (progEnd - progStart - 1) / (pageCount) + progStart).ToString(), "");
                         }
-                        if (cun < 50)
+                        if (pageCount < 50)
                         {
                             Thread.Sleep(1000);
                         }
-                        else if (cun < 100)
+                        else if (pageCount < 100)
                         {
                             Thread.Sleep(2000);
                         }
-                        else if (cun < 200)
+                        else if (pageCount < 200)
                         {
                             Thread.Sleep(3000);
                         }
@@ -239,7 +239,7 @@ namespace PubOperate
                         }
                     }
 
-                    if (n >= cun)
+                    if (n >= pageCount)
                     {
                         break;
                     }

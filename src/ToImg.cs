@@ -65,7 +65,7 @@ namespace PubOperate
                     // workbook branches leave each group's PDF in asFile.pdfFile.
                     bool bIsPdf = asFile.pdfFile != null;
 
-                    string str = "";
+                    string strImgPath = "";
                     for (int i = 0; i < arrPageNums.Length; i++)
                     {
                         // A long picture or GIF is made per group; with several groups each one is
@@ -88,14 +88,14 @@ namespace PubOperate
                             // is free.
                             if (Directory.Exists(strOutImgFolder))
                             {
-                                int i1 = new Random().Next(1000, 9999);
+                                int intRandom = new Random().Next(1000, 9999);
                                 if (GlobalVariable.bIsOverseas)
                                 {
-                                    strOutImgFolder = pubMethod.SubFilePathStr(outPath, "ObmeRex PDF Converter_" + strInFileOnlyName, 0, 230) + "_" + i1.ToString() + "_ToImage";
+                                    strOutImgFolder = pubMethod.SubFilePathStr(outPath, "ObmeRex PDF Converter_" + strInFileOnlyName, 0, 230) + "_" + intRandom.ToString() + "_ToImage";
                                 }
                                 else
                                 {
-                                    strOutImgFolder = pubMethod.SubFilePathStr(outPath, (strInFileOnlyName + "_" + GlobalVariable.strTaskName.ToUpper() + "_" + GlobalVariable.strProductName), 0, 230) + "_" + i1.ToString();
+                                    strOutImgFolder = pubMethod.SubFilePathStr(outPath, (strInFileOnlyName + "_" + GlobalVariable.strTaskName.ToUpper() + "_" + GlobalVariable.strProductName), 0, 230) + "_" + intRandom.ToString();
                                 }
                             }
                             if (!Directory.Exists(strOutImgFolder))
@@ -115,7 +115,7 @@ namespace PubOperate
 
                             // This is the base path for every image in this group. The renderers
                             // append "_<page>.<ext>" to it.
-                            str = pubMethod.SubFilePathStr(strOutImgFolder, strInFileOnlyName, 1, 250);
+                            strImgPath = pubMethod.SubFilePathStr(strOutImgFolder, strInFileOnlyName, 1, 250);
                             nFileStart = nFileNum;
                         }
                         if (bIsPdf)
@@ -166,14 +166,14 @@ namespace PubOperate
                                     int index = nFileNum;
                                     // The join returns a comma-separated list of paths. A path
                                     // that itself contains a comma would be split wrongly here.
-                                    foreach (string item0 in path.Split(','))
+                                    foreach (string item in path.Split(','))
                                     {
-                                        string outFilePath = item0;
+                                        string outFilePath = item;
                                         //重命名
-                                        if (Path.GetExtension(item0) != "." + fileExt)
+                                        if (Path.GetExtension(item) != "." + fileExt)
                                         {
-                                            outFilePath = Path.Combine(Path.GetDirectoryName(item0), Path.GetFileNameWithoutExtension(item0) + "." + fileExt);
-                                            pubMethod.RenameFile(item0, outFilePath);
+                                            outFilePath = Path.Combine(Path.GetDirectoryName(item), Path.GetFileNameWithoutExtension(item) + "." + fileExt);
+                                            pubMethod.RenameFile(item, outFilePath);
                                         }
                                         iniHelp.Write(iniPath, "outputfiles", "file_" + index, outFilePath);
                                         index++;
@@ -193,7 +193,7 @@ namespace PubOperate
                             }
                             else
                             {
-                                PDFCIMG(asFile.pdfFile, str, arrPageNums[i], iniPath, tempFolder, fileExt, filePwd,
+                                PDFCIMG(asFile.pdfFile, strImgPath, arrPageNums[i], iniPath, tempFolder, fileExt, filePwd,
                                      Quality, Kind, nWatermark, strWatermarkPath, bImgMerge, progStart, progEnd);
                             }
 
@@ -247,14 +247,14 @@ namespace PubOperate
                                 {
                                     string path = ToLongPic.toLongPicByPaths(ToLongPic.getIniFiles(tempOutputFolder), strLongPicPath + ".jpg");
                                     int index = nFileNum;
-                                    foreach (string item0 in path.Split(','))
+                                    foreach (string item in path.Split(','))
                                     {
-                                        string outFilePath = item0;
+                                        string outFilePath = item;
                                         //重命名
-                                        if (Path.GetExtension(item0) != "." + fileExt)
+                                        if (Path.GetExtension(item) != "." + fileExt)
                                         {
-                                            outFilePath = Path.Combine(Path.GetDirectoryName(item0), Path.GetFileNameWithoutExtension(item0) + "." + fileExt);
-                                            pubMethod.RenameFile(item0, outFilePath);
+                                            outFilePath = Path.Combine(Path.GetDirectoryName(item), Path.GetFileNameWithoutExtension(item) + "." + fileExt);
+                                            pubMethod.RenameFile(item, outFilePath);
                                         }
                                         iniHelp.Write(iniPath, "outputfiles", "file_" + index, outFilePath);
                                         index++;
@@ -272,7 +272,7 @@ namespace PubOperate
                             }
                             else
                             {
-                                PDFCIMG(asFile.pdfFile, str, "", iniPath, tempFolder, fileExt, filePwd,
+                                PDFCIMG(asFile.pdfFile, strImgPath, "", iniPath, tempFolder, fileExt, filePwd,
                                     Quality, Kind, nWatermark, strWatermarkPath, bImgMerge, (progEnd - progStart) / 2 + progStart, progEnd);
                             }
                             nFileNum += nFileCount;
@@ -322,14 +322,14 @@ namespace PubOperate
                                 {
                                     string path = ToLongPic.toLongPicByPaths(ToLongPic.getIniFiles(tempOutputFolder), strLongPicPath + ".jpg");
                                     int index = nFileNum;
-                                    foreach (string item0 in path.Split(','))
+                                    foreach (string item in path.Split(','))
                                     {
-                                        string outFilePath = item0;
+                                        string outFilePath = item;
                                         //重命名
-                                        if (Path.GetExtension(item0) != "." + fileExt)
+                                        if (Path.GetExtension(item) != "." + fileExt)
                                         {
-                                            outFilePath = Path.Combine(Path.GetDirectoryName(item0), Path.GetFileNameWithoutExtension(item0) + "." + fileExt);
-                                            pubMethod.RenameFile(item0, outFilePath);
+                                            outFilePath = Path.Combine(Path.GetDirectoryName(item), Path.GetFileNameWithoutExtension(item) + "." + fileExt);
+                                            pubMethod.RenameFile(item, outFilePath);
                                         }
                                         iniHelp.Write(iniPath, "outputfiles", "file_" + index, outFilePath);
                                         index++;
@@ -347,7 +347,7 @@ namespace PubOperate
                             }
                             else
                             {
-                                PDFCIMG(asFile.pdfFile, str, "", iniPath, tempFolder, fileExt, filePwd,
+                                PDFCIMG(asFile.pdfFile, strImgPath, "", iniPath, tempFolder, fileExt, filePwd,
                                     Quality, Kind, nWatermark, strWatermarkPath, bImgMerge, (progEnd - progStart) / 2 + progStart, progEnd);
                             }
 
@@ -402,14 +402,14 @@ namespace PubOperate
                                     {
                                         string path = ToLongPic.toLongPicByPaths(ToLongPic.getIniFiles(tempOutputFolder), strLongPicPath + ".jpg");
                                         int index = nFileNum;
-                                        foreach (string item0 in path.Split(','))
+                                        foreach (string item in path.Split(','))
                                         {
-                                            string outFilePath = item0;
+                                            string outFilePath = item;
                                             //重命名
-                                            if (Path.GetExtension(item0) != "." + fileExt)
+                                            if (Path.GetExtension(item) != "." + fileExt)
                                             {
-                                                outFilePath = Path.Combine(Path.GetDirectoryName(item0), Path.GetFileNameWithoutExtension(item0) + "." + fileExt);
-                                                pubMethod.RenameFile(item0, outFilePath);
+                                                outFilePath = Path.Combine(Path.GetDirectoryName(item), Path.GetFileNameWithoutExtension(item) + "." + fileExt);
+                                                pubMethod.RenameFile(item, outFilePath);
                                             }
                                             iniHelp.Write(iniPath, "outputfiles", "file_" + index, outFilePath);
                                             index++;
@@ -427,7 +427,7 @@ namespace PubOperate
                                 }
                                 else
                                 {
-                                    PDFCIMG(asFile.pdfFile, str, "", iniPath, tempFolder, fileExt, filePwd,
+                                    PDFCIMG(asFile.pdfFile, strImgPath, "", iniPath, tempFolder, fileExt, filePwd,
                                       Quality, Kind, nWatermark, strWatermarkPath, bImgMerge, (progEnd - progStart) / 2 + progStart, progEnd);
                                 }
 
@@ -436,7 +436,7 @@ namespace PubOperate
                             }
                             else
                             {
-                                ExcelToImg(asFile.excelFile, str, arrPageNums[i], iniPath, tempFolder, fileExt, filePwd,
+                                ExcelToImg(asFile.excelFile, strImgPath, arrPageNums[i], iniPath, tempFolder, fileExt, filePwd,
                                    Quality, Kind, progStart, progEnd);
                                 iniHelp.Write(iniPath, "progress", "progress", progEnd.ToString());
                                 // For direct Excel rendering the count grows by one image per
@@ -492,12 +492,11 @@ namespace PubOperate
         /// the jpeg quality. With a watermark image, a second document of stamped page copies is
         /// built alongside.
         /// </summary>
-        internal void PDFCIMG(Document pdfFile, string fileOutPath, string pageRange, string iniPath, string tempFname, string fileExt, string filePwd,
+        internal void PDFCIMG(Document pdfFile, string fileOutPath, string pageRange, string iniPath, string tempFolder, string fileExt, string filePwd,
             string Quality, string Kind, int nWatermark, string strWatermarkPath, bool bImgMerge, int progStart = 0, int progEnd = 100)
         {
-            // The flag is true when no INI path is given, and then per-page output and progress
-            // are not reported. The name reads opposite to its meaning.
-            bool bUsingIni = string.IsNullOrEmpty(iniPath);
+            // With no INI path, per-page output and progress are not reported.
+            bool bNoIni = string.IsNullOrEmpty(iniPath);
 
             int rotate = Int32.Parse(Kind);
             int nQuality = Int32.Parse(Quality);
@@ -723,7 +722,7 @@ namespace PubOperate
 
 
                 pubMethod.memoryDispose(this);
-                if (!bUsingIni)
+                if (!bNoIni)
                 {
                     iniHelp.Write(iniPath, "outputfiles", "file_" + (nFileStart + i).ToString(), fileOutPath1);
                     // Progress is spread linearly over the pages. Example: start 5, end 50, 3
@@ -740,7 +739,7 @@ namespace PubOperate
             intResult = 0;
         }
 
-        internal void ExcelToImg(Workbook excelFile, string fileOutPath, string pageRange, string iniPath, string tempFname, string fileExt, string filePwd,
+        internal void ExcelToImg(Workbook excelFile, string fileOutPath, string pageRange, string iniPath, string tempFolder, string fileExt, string filePwd,
             string Quality, string Kind, int progStart = 0, int progEnd = 100)
         {
             int excelFileSheetCount = excelFile.Worksheets.Count;
@@ -900,7 +899,7 @@ namespace PubOperate
 
         //公布的计算大小方法太慢，另外压缩参数无用，修改计算方式
         //计算压缩大小
-        internal void GetCompressSize(Document pdfFile, string fileOutPath, string pageRange, string iniPath, string tempFname, string fileExt, string filePwd,
+        internal void GetCompressSize(Document pdfFile, string fileOutPath, string pageRange, string iniPath, string tempFolder, string fileExt, string filePwd,
             string Quality, string Kind, int progStart = 0, int progEnd = 100)
         {
             int nQuality = Int32.Parse(Quality);
@@ -919,7 +918,7 @@ namespace PubOperate
                     listNum.Add(i);
                 }
             }
-            long dblSize = 0;
+            long nTotalSize = 0;
             int nStart = 0;
             int nAverg = 0;
             int nCount = 20;//抽样
@@ -939,7 +938,7 @@ namespace PubOperate
                     // and do not count toward the sample.
                     jpegDevice.Process(pdfFile.Pages[page], ms);
                     //取前n个页面计算出平均大小x页数
-                    dblSize += ms.Length;
+                    nTotalSize += ms.Length;
                     nAverg++;
                 }
                 catch { }
@@ -956,7 +955,7 @@ namespace PubOperate
                 // The estimate is the mean rendered size multiplied by the selected page count.
                 // Example: 20 samples totalling 4,000,000 bytes over 100 pages gives 20,000,000
                 // bytes. The size is printed in bytes, then in MB.
-                double dblAvgSize = ((double)dblSize / nAverg) * listNum.Count;
+                double dblAvgSize = ((double)nTotalSize / nAverg) * listNum.Count;
                 Console.WriteLine(Convert.ToDouble(dblAvgSize).ToString("0"));
                 Console.WriteLine(Convert.ToDouble(dblAvgSize / 1024 / 1024).ToString("0.00"));
 

@@ -551,9 +551,9 @@ namespace PubOperate
                         Workbook tempBook = new Workbook(tempList[k]);
                         // The stream is cleared before each save in the inner loop, so the PDF
                         // reflects the last save.
-                        for (int max = 0; max < tempBook.Worksheets.Count; max++)
+                        for (int sheetIndex = 0; sheetIndex < tempBook.Worksheets.Count; sheetIndex++)
                         {
-                            tempBook.Worksheets[max].IsVisible = true;
+                            tempBook.Worksheets[sheetIndex].IsVisible = true;
                             tempMS.SetLength(0);
                             tempBook.Save(tempMS, option);
                         }
@@ -690,7 +690,7 @@ namespace PubOperate
         /// <summary>
         /// PPT文件转为pdf
         /// </summary>
-        internal void PPTtoPDF(string taskType, Aspose.Slides.Presentation pptFile, string fileOutPath, string iniPath, string pageRange, string tempFname, string fileExt, string filePwd, int progStart = 0, int progEnd = 100, int waterType = 0, string waterCon = null, string strExtendInfo = "0")
+        internal void PPTtoPDF(string taskType, Aspose.Slides.Presentation pptFile, string fileOutPath, string iniPath, string pageRange, string tempFolder, string fileExt, string filePwd, int progStart = 0, int progEnd = 100, int waterType = 0, string waterCon = null, string strExtendInfo = "0")
         {
             if (pptFile == null)
             {
@@ -756,7 +756,7 @@ namespace PubOperate
                     {
                         // Slide size in points is passed to the watermark so it is scaled to the
                         // slide rather than to a default page.
-                        intResult = PdfWatermark.WaterMark(pdfoutFile, waterType, waterCon, fileOutPath, tempFname, wPoints, hPoints);
+                        intResult = PdfWatermark.WaterMark(pdfoutFile, waterType, waterCon, fileOutPath, tempFolder, wPoints, hPoints);
                     }
                     else
                     {
@@ -777,7 +777,7 @@ namespace PubOperate
         #endregion
 
         #region WORD
-        internal void WORDtoPDF(string taskType, Aspose.Words.Document wordFile, string fileOutPath, string iniPath, string pageRange, string tempFname, string fileExt, string filePwd, int progStart = 0, int progEnd = 100, int waterType = 0, string waterCon = null, string strExtendInfo = "0")
+        internal void WORDtoPDF(string taskType, Aspose.Words.Document wordFile, string fileOutPath, string iniPath, string pageRange, string tempFolder, string fileExt, string filePwd, int progStart = 0, int progEnd = 100, int waterType = 0, string waterCon = null, string strExtendInfo = "0")
         {
             if (wordFile == null)
             {
@@ -813,12 +813,12 @@ namespace PubOperate
                 {
                     pagerangeList = Fpagenum.GetPage(pageList, pageNum);
                 }
-                MemoryStream workbookStream = new MemoryStream();
+                MemoryStream pdfStream = new MemoryStream();
                 // The whole document is always rendered first, and page selection happens
                 // afterwards on the PDF.
-                wordFile.Save(workbookStream, option);
-                pdfoutFile = new Aspose.Pdf.Document(workbookStream);
-                workbookStream.Flush();
+                wordFile.Save(pdfStream, option);
+                pdfoutFile = new Aspose.Pdf.Document(pdfStream);
+                pdfStream.Flush();
 
                 
                 // The midpoint is reported after rendering, since the remaining steps are trimming
@@ -843,7 +843,7 @@ namespace PubOperate
 
                     if (waterType > 0 && !String.IsNullOrEmpty(waterCon))
                     {
-                        intResult = PdfWatermark.WaterMark(pdfoutFile, waterType, waterCon, fileOutPath, tempFname);
+                        intResult = PdfWatermark.WaterMark(pdfoutFile, waterType, waterCon, fileOutPath, tempFolder);
                     }
                     else
                     {
@@ -852,8 +852,8 @@ namespace PubOperate
                     pdfoutFile.FreeMemory();
                     pdfoutFile.Dispose();
 
-                    workbookStream.Close();
-                    workbookStream.Dispose();
+                    pdfStream.Close();
+                    pdfStream.Dispose();
                 }
                 pubMethod.memoryDispose(this);
                 iniHelp.Write(iniPath, "progress", "progress", progEnd.ToString());

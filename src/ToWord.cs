@@ -247,7 +247,7 @@ namespace PubOperate
         /// </summary>
         protected void CwordPage(Aspose.Pdf.Document pdfDoc, Aspose.Pdf.DocSaveOptions docXOptions, string outPath, string iniPath, List<int> pageList, string tempFolder, string fileExt, string filePwd, string waterPath, int progStart = 0, int progEnd = 100)
         {
-            Aspose.Words.Document getTable11Doc = new Aspose.Words.Document();
+            Aspose.Words.Document blankDoc = new Aspose.Words.Document();
 
             #region 分批转换函数0
 
@@ -348,7 +348,7 @@ namespace PubOperate
                         // When a page fails to convert, the empty document is written in its
                         // place. The append below then still gets a valid docx, and the batch
                         // keeps going.
-                        getTable11Doc.Save(outputDocxStream, Aspose.Words.SaveFormat.Docx);
+                        blankDoc.Save(outputDocxStream, Aspose.Words.SaveFormat.Docx);
                     }
                     Aspose.Words.Document doc2 = new Aspose.Words.Document(outputDocxStream);
                     mergeDoc.AppendDocument(doc2, Aspose.Words.ImportFormatMode.KeepSourceFormatting);
