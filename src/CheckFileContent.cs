@@ -109,8 +109,7 @@ namespace PubOperate
                     return;
                 }
                 //根据指定页范围，获取文档指定页码
-                List<int> PageRange = new List<int>();
-                PageRange = Fpagenum.GetPage(strPageRange, pageCount);
+                List<int> PageRange = Fpagenum.GetPage(strPageRange, pageCount);
                 // An empty or invalid range falls back to every page; for example, 3 pages gives
                 // the list 1, 2, 3.
                 if (PageRange == null || PageRange.Count < 1)
@@ -137,7 +136,7 @@ namespace PubOperate
                         TextAbsorber textAbsorber = new TextAbsorber();
                         // Aspose.Pdf page indexes start at 1, so range values are used unchanged.
                         PdfFile.Pages[PageRange[i]].Accept(textAbsorber);
-                        pdfText += textAbsorber.Text.ToString();
+                        pdfText += textAbsorber.Text;
                         // A page that throws is skipped without being counted, so the loop moves
                         // on to a later page in the range.
                         nReadPages++;
@@ -180,8 +179,7 @@ namespace PubOperate
                     return;
                 }
                 //根据指定页范围，获取文档指定页码
-                List<int> PageRange = new List<int>();
-                PageRange = Fpagenum.GetPage(strPageRange, pageCount);
+                List<int> PageRange = Fpagenum.GetPage(strPageRange, pageCount);
                 if (PageRange == null || PageRange.Count < 1)
                 {
                     PageRange = new List<int>();
@@ -274,8 +272,7 @@ namespace PubOperate
                 Aspose.Cells.TxtSaveOptions xtxtSaveOption = new Aspose.Cells.TxtSaveOptions ();
                 xtxtSaveOption.Separator = '\t';
                 //根据指定页范围，获取文档指定页码
-                List<int> PageRange = new List<int>();
-                PageRange = Fpagenum.GetPage(strPageRange, pageCount);
+                List<int> PageRange = Fpagenum.GetPage(strPageRange, pageCount);
                 if (PageRange == null || PageRange.Count < 1)
                 {
                     PageRange = new List<int>();
@@ -316,8 +313,7 @@ namespace PubOperate
                     }
                     catch{}
                 }
-                string tempText = "";
-                tempText=System.Text.Encoding.UTF8.GetString(byteNew);
+                string tempText = System.Text.Encoding.UTF8.GetString(byteNew);
                 if (!string.IsNullOrEmpty(tempText))
                 {
                     // Doubled quotes from the text export are protected with a marker, bare quotes
@@ -358,8 +354,7 @@ namespace PubOperate
                     return;
                 }
                 //根据指定页范围，获取文档指定页码
-                List<int> PageRange = new List<int>();
-                PageRange = Fpagenum.GetPage(strPageRange, pageCount);
+                List<int> PageRange = Fpagenum.GetPage(strPageRange, pageCount);
                 if (PageRange == null || PageRange.Count < 1)
                 {
                     PageRange = new List<int>();
@@ -433,7 +428,7 @@ namespace PubOperate
                 {
                     TextAbsorber textAbsorber = new TextAbsorber();
                     PdfFile.Pages[pageRange[i]].Accept(textAbsorber);
-                    strGetNote += textAbsorber.Text.ToString();
+                    strGetNote += textAbsorber.Text;
                 }
                 catch { }
             }
@@ -490,10 +485,9 @@ namespace PubOperate
                 Aspose.Pdf.Document  PdfFile= new Aspose.Pdf.Document(ms);
                 ms.Flush();
                 //根据指定页范围，获取文档指定页码
-                List<int> PageRange = new List<int>();
                 // The range is checked against the Word page count, not the page count of the
                 // converted PDF.
-                PageRange = Fpagenum.GetPage(strPageRange, pageCount);
+                List<int> PageRange = Fpagenum.GetPage(strPageRange, pageCount);
                 if (PageRange == null || PageRange.Count < 1)
                 {
                     PageRange = new List<int>();
@@ -534,8 +528,7 @@ namespace PubOperate
                 Aspose.Pdf.Document PdfFile = new Aspose.Pdf.Document(ms);
                 ms.Flush();
                 //根据指定页范围，获取文档指定页码
-                List<int> PageRange = new List<int>();
-                PageRange = Fpagenum.GetPage(strPageRange, pageCount);
+                List<int> PageRange = Fpagenum.GetPage(strPageRange, pageCount);
                 if (PageRange == null || PageRange.Count < 1)
                 {
                     PageRange = new List<int>();

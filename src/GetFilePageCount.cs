@@ -263,7 +263,7 @@ namespace PubOperate
                             }
                             catch
                             {
-                                SigleContent = string.Format("firstpageWidth={0}\r\nfirstpageHeight={1}", (-1).ToString(), (-1).ToString());
+                                SigleContent = string.Format("firstpageWidth={0}\r\nfirstpageHeight={1}", -1, -1);
                             }
                         }
                         else

@@ -216,14 +216,14 @@ namespace PubOperate
             // leaves 90 points for page export. A span under 4 points leaves none for export.
             int intTimes = progEnd - progStart;
             int intResidue = 4;
-            if (intTimes < 4)
+            if (intTimes < intResidue)
             {
                 intResidue = intTimes;
                 intTimes = 0;
             }
             else
             {
-                intTimes = intTimes - 4;
+                intTimes = intTimes - intResidue;
             }
 
             for (int i = 1; i <= nCountPart; i++)
@@ -378,8 +378,6 @@ namespace PubOperate
             double nScale = 100;
             double nScaleW = nScale;
             double nScaleH = nScale;
-
-            nScaleW = nScaleH = nScale;
             if (nImgWidth > nWidth || nImgHeight > nHeight)
             {
                 if ((double)nImgWidth / nImgHeight > nWidth / nHeight)

@@ -74,7 +74,7 @@ namespace PubOperate
                         string strLongPicPath = arrPageNums.Length > 1 ? outPath + "_" + (i + 1) : outPath;
                         if (isLongPic != "1")
                         {
-                            strOutImgFolder = string.Empty; ;
+                            strOutImgFolder = string.Empty;
                             if (GlobalVariable.bIsOverseas)
                             {
                                 strOutImgFolder = pubMethod.SubFilePathStr(outPath, "ObmeRex PDF Converter_" + strInFileOnlyName + "_ToImage", 0, 230);
@@ -551,8 +551,8 @@ namespace PubOperate
                 imageStamp.BottomMargin = 50;
                 imageStamp.HorizontalAlignment = HorizontalAlignment.Right;
                 imageStamp.VerticalAlignment = VerticalAlignment.Bottom;
-                imageStamp.Width = (double)mybitmap.Width;
-                imageStamp.Height = (double)mybitmap.Height;
+                imageStamp.Width = mybitmap.Width;
+                imageStamp.Height = mybitmap.Height;
                 imageStamp.Opacity = 1;
                 mybitmap.Dispose();
 
@@ -956,8 +956,8 @@ namespace PubOperate
                 // Example: 20 samples totalling 4,000,000 bytes over 100 pages gives 20,000,000
                 // bytes. The size is printed in bytes, then in MB.
                 double dblAvgSize = ((double)nTotalSize / nAverg) * listNum.Count;
-                Console.WriteLine(Convert.ToDouble(dblAvgSize).ToString("0"));
-                Console.WriteLine(Convert.ToDouble(dblAvgSize / 1024 / 1024).ToString("0.00"));
+                Console.WriteLine(dblAvgSize.ToString("0"));
+                Console.WriteLine((dblAvgSize / 1024 / 1024).ToString("0.00"));
 
             }
             else

@@ -118,8 +118,7 @@ namespace PubOperate
                                     boolWHCompress = true;
                                     horizontalResolution = 72;
                                     verticalResolution = 72;
-                                    float vrn = 299;
-                                    if (newBmp.VerticalResolution > vrn)
+                                    if (newBmp.VerticalResolution > 299)
                                     {
                                         horizontalResolution = 200;
                                         verticalResolution = 200;
@@ -131,8 +130,8 @@ namespace PubOperate
                                 // axis already at or below the target keeps its pixel count.
                                 if (boolCompress || boolWHCompress)
                                 {
-                                    double dblWidth = (double)newBmp.Width / (double)newBmp.HorizontalResolution;
-                                    double dblHeight = (double)newBmp.Height / (double)newBmp.VerticalResolution;
+                                    double dblWidth = (double)newBmp.Width / newBmp.HorizontalResolution;
+                                    double dblHeight = (double)newBmp.Height / newBmp.VerticalResolution;
 
                                     if (newBmp.VerticalResolution > verticalResolution && dblHeight > 0)
                                     {
@@ -252,8 +251,8 @@ namespace PubOperate
                                 // Wider-than-page images are fitted by width, others by height.
                                 // For example, a 2:1 image on A4 portrait gets width 595 and
                                 // height 297.5.
-                                double imgRadio = (double)newBmp.Width / (double)newBmp.Height;
-                                double pageRadio = (double)intWidth / (double)intHeight;
+                                double imgRadio = (double)newBmp.Width / newBmp.Height;
+                                double pageRadio = (double)intWidth / intHeight;
                                 if (imgRadio > pageRadio)
                                 {
                                     imgStamp.Width = intWidth * scaleRate;
@@ -283,7 +282,7 @@ namespace PubOperate
                             // page.
                             pdfpage.SetPageSize(intWidth, intHeight);
                             //讲图片增加到PDF中
-                            pdfpage.AddStamp((Aspose.Pdf.Stamp)imgStamp);
+                            pdfpage.AddStamp(imgStamp);
                             pdfpage.FreeMemory();
 
                             pageNum += 1;
@@ -499,7 +498,7 @@ namespace PubOperate
                 }
 
                 Aspose.Cells.PdfSaveOptions option = new Aspose.Cells.PdfSaveOptions();
-                option.OnePagePerSheet = strSplitPage == "1" ? true : false;
+                option.OnePagePerSheet = strSplitPage == "1";
                 option.OptimizationType = Aspose.Cells.Rendering.PdfOptimizationType.Standard;
                 option.AllColumnsInOnePagePerSheet = true;
                 option.TextCrossType = Aspose.Cells.TextCrossType.CrossKeep;
@@ -660,7 +659,6 @@ namespace PubOperate
             // Each split workbook holds one sheet, taken by the 1-based numbers in pageList.
             int splitcount = 1;
             int sheetcount = workbook.Worksheets.Count;
-            Math.Ceiling(sheetcount / (double)splitcount);
             for (int j = 0; j < pageList.Count; j++)
             {
                 int i = pageList[j] - 1;
@@ -922,7 +920,7 @@ namespace PubOperate
                         pdfpage.SetPageSize(img.Width, img.Height);
                         img.Dispose();
                         //讲图片增加到PDF中
-                        pdfpage.AddStamp((Aspose.Pdf.Stamp)imgStamp);
+                        pdfpage.AddStamp(imgStamp);
                         pdfpage.FreeMemory();
                     }
                     catch

@@ -296,8 +296,7 @@ namespace PubOperate
                     // here. The batch is then saved with fewer pages.
                     try
                     {
-                        int t = pageList[i];
-                        Aspose.Pdf.Page copiedPage = pdfDoc.Pages[t];
+                        Aspose.Pdf.Page copiedPage = pdfDoc.Pages[pageList[i]];
                         subPdf.Pages.Add(copiedPage);
                         copiedPage.FreeMemory();
                         copiedPage.Dispose();
