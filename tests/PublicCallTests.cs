@@ -7,8 +7,8 @@ using Xunit;
 
 namespace PubOperate.Tests
 {
-    /// <summary>A test a job of ../shared/jobs.md, through the library's public calls.</summary>
-    public class JobTests : IDisposable
+    /// <summary>Tests of the library's public calls, on files made for each test.</summary>
+    public class PublicCallTests : IDisposable
     {
         private readonly Files files = new Files();
 
@@ -28,7 +28,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job1_CheckCipherPrintsAResultPerFileAndNothingOnACountMismatch()
+        public void CheckCipherPrintsAResultPerFileAndNothingOnACountMismatch()
         {
             string plain = files.Pdf("plain.pdf", "one");
             string locked = files.Data("locked.pdf");
@@ -43,7 +43,7 @@ namespace PubOperate.Tests
         [InlineData("pdf")]
         [InlineData("docx")]
         [InlineData("xlsx")]
-        public void Job2_CheckFileContentCountsTheChosenPagesVisibleCharacters(string kind)
+        public void CheckFileContentCountsTheChosenPagesVisibleCharacters(string kind)
         {
             string[] pages = { "ab c", "de f", "gh  i" };
             string path = kind == "pdf" ? files.Pdf("in.pdf", pages) : kind == "docx" ? files.Docx("in.docx", pages) : files.Workbook("in.xlsx", pages);
@@ -53,7 +53,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job2_CheckFileContentOnSlidesAndOnEmptyPages()
+        public void CheckFileContentOnSlidesAndOnEmptyPages()
         {
             // Slide 1: "Title of slide one", "First bullet", "Second bullet"; slide 3: "No position A", "No position B", "3".
             Assert.Equal(38 + 23, new CheckFileContent(files.Data("slides.pptx"), "", "1,3", "10").intResult);
@@ -62,7 +62,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job3_PageCountsPrintedAndWrittenToTheIni()
+        public void PageCountsPrintedAndWrittenToTheIni()
         {
             string list = string.Join("|", files.Pdf("a.pdf", "1", "2", "3"), files.Docx("b.docx", "1", "2"), files.Path("missing.pdf"),
                 files.Data("locked.pdf"), files.Workbook("c.xls", "1", "hidden:2"), files.Data("slides.pptx"), files.Pdf("d.txt", "1"));
@@ -72,7 +72,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job4_FirstPageSizeInPoints()
+        public void FirstPageSizeInPoints()
         {
             string list = files.Pdf("a.pdf", "1") + "|" + files.Docx("b.docx", "1") + "|" + files.Data("slides.pptx");
             string printed = Files.Console(() => GetFilePageCount.getFileFirstPageWH(list, Ini));
@@ -86,7 +86,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job5_MergeFilesInOrderAndDeleteTheInputs()
+        public void MergeFilesInOrderAndDeleteTheInputs()
         {
             string word = files.Docx("a.docx", "alpha") + "|" + files.Docx("b.docx", "beta", "gamma");
             Assert.Equal(0, MergeFile.MergeAllFiles(word, files.Path("all.docx")));
@@ -109,7 +109,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job6_SaveTextAsWordOrWorkbook()
+        public void SaveTextAsWordOrWorkbook()
         {
             SaveFile.Save2LocalFiles("doc", files.Path("t.doc"), "hello world");
             Assert.Equal("hello world", Files.DocxText(files.Path("t.doc")));
@@ -120,7 +120,7 @@ namespace PubOperate.Tests
             Assert.Equal("first|second|third", Files.Sheets(files.Path("t.xlsx"))[0].Split(':')[1]);
         }
         [Fact]
-        public void Job7_ImagesToOnePdfAPagePerImageRotatedAndWatermarked()
+        public void ImagesToOnePdfAPagePerImageRotatedAndWatermarked()
         {
             string images = files.Image("a.png", 200, 100) + "|" + files.Image("b.jpg", 300, 160) + "?90";
             ToPdf toPdf = new ToPdf("img2pdf", images, files.Dir, Ini, "", files.Dir, "pdf", 1, "MARK", "0", "pics", "");
@@ -149,7 +149,7 @@ namespace PubOperate.Tests
         [InlineData("docx")]
         [InlineData("xlsx")]
         [InlineData("pptx")]
-        public void Job8_DocumentsToAPdfPerRange(string kind)
+        public void DocumentsToAPdfPerRange(string kind)
         {
             string[] pages = { "page one", "page two", "page three" };
             string path = kind == "docx" ? files.Docx("in.docx", pages) : kind == "xlsx" ? files.Workbook("in.xlsx", pages) : files.Data("slides.pptx");
@@ -168,7 +168,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job8_DocumentToPdfWithWatermarkOrScannedPages()
+        public void DocumentToPdfWithWatermarkOrScannedPages()
         {
             string path = files.Docx("in.docx", "page one", "page two");
             new ToPdf("file2pdf", path, files.Dir, Ini, "2", files.Dir, "pdf", "", 1, "MARK", "1", "0");
@@ -187,7 +187,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job9_ToWordAFilePerRangeWithTheDocumentAtWaterPathAppended()
+        public void ToWordAFilePerRangeWithTheDocumentAtWaterPathAppended()
         {
             string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
             string water = files.Docx("water.docx", "made by PubOperate");
@@ -198,7 +198,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job10_ToExcelASheetPerPageOrAllOnOneSheet()
+        public void ToExcelASheetPerPageOrAllOnOneSheet()
         {
             string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
             Assert.Equal(0, new ToExcel("pdf2excel", pdf, files.Dir, Ini, "1-2;3", files.Dir, "xlsx", "", "0").intResult);
@@ -210,7 +210,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job11_ToHtmlAPagePerRangeWithItsFilesFolder()
+        public void ToHtmlAPagePerRangeWithItsFilesFolder()
         {
             string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
             Assert.Equal(0, new ToHtml("pdf2html", pdf, files.Dir, Ini, "1-2;3", files.Dir, "html", "").intResult);
@@ -223,7 +223,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job12_ToImgAnImagePerPageInANewFolder()
+        public void ToImgAnImagePerPageInANewFolder()
         {
             string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
             Assert.Equal(0, new ToImg("pdf2img", pdf, files.Dir, Ini, "1,3", files.Dir, "png", "", "72", "0", 0, "", false, "0", "0").intResult);
@@ -236,7 +236,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job12_ToImgLongPictureWithTiledWatermarkAndGif()
+        public void ToImgLongPictureWithTiledWatermarkAndGif()
         {
             string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
             new ToImg("pdf2img", pdf, files.Path("long"), Ini, "", files.Dir, "png", "", "72", "0", 0, "", false, "1", "1");
@@ -266,7 +266,7 @@ namespace PubOperate.Tests
         }
 
         [Fact]
-        public void Job12_ToImgGroupsListEveryImageTilesEachRangeAndKeepWorkbookFormats()
+        public void ToImgGroupsListEveryImageTilesEachRangeAndKeepWorkbookFormats()
         {
             string pdf = files.Pdf("in.pdf", "page one", "page two", "page three");
             new ToImg("pdf2img", pdf, files.Dir, Ini, "1-2;3", files.Dir, "png", "", "72", "0", 0, "", false, "0", "0");
