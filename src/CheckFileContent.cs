@@ -32,10 +32,10 @@ namespace PubOperate
                 // A non-numeric limit throws here, before the file is opened, and the outer catch
                 // logs it with intResult left at -1.
                 intDefaultPageNum = int.Parse(strLimitPageNum);
-                bool xresult = false;
+                bool bIsOpened = false;
                 //检测文档类型
-                AsPoseFile xAsFile = new AsPoseFile(strFilePath, "",strFilePwd,ref xresult);
-                if (xresult)
+                AsPoseFile xAsFile = new AsPoseFile(strFilePath, "",strFilePwd,ref bIsOpened);
+                if (bIsOpened)
                 {
                     //获取PDF指定页的文字
                     if (xAsFile.pdfFile != null)

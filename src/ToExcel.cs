@@ -28,10 +28,10 @@ namespace PubOperate
                     pageRange = string.Empty;
                 }
 
-                bool bln = false;
-                AsPoseFile asp = new AsPoseFile(filesPath, iniPath, filePwd, ref  bln);
+                bool bIsOpened = false;
+                AsPoseFile asp = new AsPoseFile(filesPath, iniPath, filePwd, ref  bIsOpened);
                 iniHelp.Write(iniPath, "progress", "progress", progStart.ToString(), "");
-                if (bln)
+                if (bIsOpened)
                 {
                     string strFileName = pubMethod.ReplaceFileNameStr(Path.GetFileNameWithoutExtension(filesPath));
                     string[] splitChar = { ";" };

@@ -33,10 +33,10 @@ namespace PubOperate
                     // Ranges are normalised first, so the split below works on the merged form.
                     pageRange = Fpagenum.strMergeNum(pageRange, true);
                 }
-                bool bln = false;
-                AsPoseFile asp = new AsPoseFile(filesPath, iniPath, filePwd, ref  bln);
+                bool bIsOpened = false;
+                AsPoseFile asp = new AsPoseFile(filesPath, iniPath, filePwd, ref  bIsOpened);
 
-                if (bln)
+                if (bIsOpened)
                 {
                     string[] splitChar = { ";" };
                     string[] strRanges = pageRange.Split(splitChar, StringSplitOptions.None);
@@ -161,17 +161,17 @@ namespace PubOperate
                         listPageNum.Add(i);
                 }
 
-                int[] itmp = listPageNum.ToArray();
+                int[] arrDeletePages = listPageNum.ToArray();
 
                 // Pages are removed only when a real subset was selected. "all" and an empty range
                 // keep the document as it is.
-                if (!pageRange.Equals("all", StringComparison.OrdinalIgnoreCase) && !pageRange.Equals("") && totalPage > itmp.Length)
+                if (!pageRange.Equals("all", StringComparison.OrdinalIgnoreCase) && !pageRange.Equals("") && totalPage > arrDeletePages.Length)
                 {
                     // A PDF source serves every range, so the pages are cut from a copy of it.
                     Aspose.Pdf.Document rangeFile = new Aspose.Pdf.Document();
                     rangeFile.Pages.Add(pdfFile.Pages);
                     pdfFile = rangeFile;
-                    pdfFile.Pages.Delete(itmp);
+                    pdfFile.Pages.Delete(arrDeletePages);
                 }
             }
 
@@ -199,7 +199,7 @@ namespace PubOperate
                 int pageCount = pdfFile.Pages.Count;
                 // With zero pages the method returns at once, without waiting for the worker.
                 if (pageCount == 0) return;
-                int itmp = 1;
+                int nTimedPage = 1;
                 while (t.threadResult == 0)
                 {
                     n2 = n;
@@ -216,10 +216,10 @@ namespace PubOperate
                     {
                         // Until the folder exists, progress advances one page per pass on a timer.
                         // Larger documents wait longer between passes (1, 2, 3 or 5 seconds).
-                        if (itmp < pageCount)
+                        if (nTimedPage < pageCount)
                         {
-                            itmp++;
-                            iniHelp.Write(iniPath, "progress", "progress", (itmp * (progEnd - progStart - 1) / (pageCount) + progStart).ToString(), "");
+                            nTimedPage++;
+                            iniHelp.Write(iniPath, "progress", "progress", (nTimedPage * (progEnd - progStart - 1) / (pageCount) + progStart).ToString(), "");
                         }
                         if (pageCount < 50)
                         {

@@ -356,12 +356,12 @@ namespace PubOperate
             pdfoutFile = new Document();
             try
             {
-                bool isOpenPwd = false;
-                // isOpenPwd comes back false when the file could not be opened. No output is
+                bool bIsOpened = false;
+                // bIsOpened comes back false when the file could not be opened. No output is
                 // attempted then and the result is -1.
-                AsPoseFile asFile = new AsPoseFile(filesPath, iniPath, filePwd, ref isOpenPwd);
+                AsPoseFile asFile = new AsPoseFile(filesPath, iniPath, filePwd, ref bIsOpened);
 
-                if (isOpenPwd)
+                if (bIsOpened)
                 {
                     if (pageRange == null)
                     {
@@ -662,23 +662,23 @@ namespace PubOperate
             for (int j = 0; j < pageList.Count; j++)
             {
                 int i = pageList[j] - 1;
-                Aspose.Cells.Workbook p = new Aspose.Cells.Workbook();
+                Aspose.Cells.Workbook splitBook = new Aspose.Cells.Workbook();
                 int begin = i * splitcount;
                 int end = Math.Min(begin + splitcount - 1, sheetcount - 1);
                 for (int sheetStart = begin; sheetStart <= end; sheetStart++)
                 {
                     var sheet = workbook.Worksheets[sheetStart];
                     sheet.IsVisible = true;
-                    Aspose.Cells.Worksheet psheet = p.Worksheets[p.Worksheets.Add()];
-                    psheet.Copy(sheet);
+                    Aspose.Cells.Worksheet splitSheet = splitBook.Worksheets[splitBook.Worksheets.Add()];
+                    splitSheet.Copy(sheet);
                     // Copied sheets get a random 20-character name, so they don't clash with
                     // default names.
-                    psheet.Name = Guid.NewGuid().ToString().Substring(0, 20);
+                    splitSheet.Name = Guid.NewGuid().ToString().Substring(0, 20);
                 }
                 string temppath = Path.Combine(tempFolder, string.Format("SplitFile_{0}.xlsx", i + 1));
-                p.Save(temppath, Aspose.Cells.SaveFormat.Xlsx);
+                splitBook.Save(temppath, Aspose.Cells.SaveFormat.Xlsx);
                 tempList.Add(temppath);
-                p.Dispose();
+                splitBook.Dispose();
             }
             // The source workbook is left open: every page range of the caller splits it again.
         }
