@@ -34,37 +34,37 @@ namespace PubOperate
                 intDefaultPageNum = int.Parse(strLimitPageNum);
                 bool bIsOpened = false;
                 //检测文档类型
-                AsPoseFile xAsFile = new AsPoseFile(strFilePath, "",strFilePwd,ref bIsOpened);
+                AsPoseFile asFile = new AsPoseFile(strFilePath, "",strFilePwd,ref bIsOpened);
                 if (bIsOpened)
                 {
                     //获取PDF指定页的文字
-                    if (xAsFile.pdfFile != null)
+                    if (asFile.pdfFile != null)
                     {
-                        PDFCheckContent(xAsFile.pdfFile, strPageRange);
+                        PDFCheckContent(asFile.pdfFile, strPageRange);
                     }
                     //获取Word指定页的文字
-                    if (xAsFile.wordFile != null)
+                    if (asFile.wordFile != null)
                     {
-                        WordCheckContent(xAsFile.wordFile, strPageRange);
+                        WordCheckContent(asFile.wordFile, strPageRange);
                     }
                     //获取Excel指定页的文字
-                    if (xAsFile.excelFile != null)
+                    if (asFile.excelFile != null)
                     {
-                        ExcelCheckContent(xAsFile.excelFile, strPageRange);
+                        ExcelCheckContent(asFile.excelFile, strPageRange);
                     }
                     //获取PPT指定页的文字
-                    if (xAsFile.pptFile != null)
+                    if (asFile.pptFile != null)
                     {
-                        PPTCheckContent(xAsFile.pptFile, strPageRange);
+                        PPTCheckContent(asFile.pptFile, strPageRange);
                     }
                     //释放资源
-                    if (xAsFile.pdfFile != null)
+                    if (asFile.pdfFile != null)
                     {
-                        xAsFile.pdfFile.FreeMemory();
-                        xAsFile.pdfFile.Dispose();
+                        asFile.pdfFile.FreeMemory();
+                        asFile.pdfFile.Dispose();
                     }
-                    if (xAsFile.pptFile != null) { xAsFile.pptFile.Dispose(); }
-                    if (xAsFile.excelFile != null) { xAsFile.excelFile.Dispose(); }
+                    if (asFile.pptFile != null) { asFile.pptFile.Dispose(); }
+                    if (asFile.excelFile != null) { asFile.excelFile.Dispose(); }
                 }
                 // Runs only when no exception occurred; on failure the catch logs and skips this
                 // cleanup.
@@ -269,8 +269,8 @@ namespace PubOperate
                 }
                 // Holds the text of every exported sheet, joined in range order.
                 byte[] byteNew = new byte[0];
-                Aspose.Cells.TxtSaveOptions xtxtSaveOption = new Aspose.Cells.TxtSaveOptions ();
-                xtxtSaveOption.Separator = '\t';
+                Aspose.Cells.TxtSaveOptions txtSaveOption = new Aspose.Cells.TxtSaveOptions ();
+                txtSaveOption.Separator = '\t';
                 //根据指定页范围，获取文档指定页码
                 List<int> PageRange = Fpagenum.GetPage(strPageRange, pageCount);
                 if (PageRange == null || PageRange.Count < 1)
@@ -298,7 +298,7 @@ namespace PubOperate
                         excelFile.Worksheets.ActiveSheetIndex = PageRange[i] - 1;
                         // The text export with a tab separator writes the active sheet only; each
                         // pass adds that sheet's text.
-                        excelFile.Save(ms, xtxtSaveOption);
+                        excelFile.Save(ms, txtSaveOption);
                         ms.Position = 0;
                         byte[] bytes = ms.ToArray();
                         ms.Close();

@@ -106,10 +106,10 @@ namespace PubOperate
                 int nSheetNum = 0;
                 for (int i = 0; i < NewInfiles.Length; i++)
                 {
-                    string SigleWordFile = NewInfiles[i];
-                    if (File.Exists(SigleWordFile))
+                    string SigleExcelFile = NewInfiles[i];
+                    if (File.Exists(SigleExcelFile))
                     {
-                        FileStream TheFileStream = new FileStream(SigleWordFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                        FileStream TheFileStream = new FileStream(SigleExcelFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                         Workbook subDoc = new Workbook(TheFileStream);
                         for (int sheetIndex = 0; sheetIndex < subDoc.Worksheets.Count; sheetIndex++)
                         {
@@ -126,13 +126,13 @@ namespace PubOperate
                     }
                 }
                 xlsFile.Save(outfile);
-                foreach (string SigleWordFile in NewInfiles)
+                foreach (string SigleExcelFile in NewInfiles)
                 {
                     try
                     {
-                        if (System.IO.File.Exists(SigleWordFile))
+                        if (System.IO.File.Exists(SigleExcelFile))
                         {
-                            System.IO.File.Delete(SigleWordFile);
+                            System.IO.File.Delete(SigleExcelFile);
                         }
                     }
                     catch { }
